@@ -5,7 +5,6 @@ using System.Linq;
 using System.Media;
 using System.Windows.Forms;
 using GMap.NET;
-using GMap.NET.WindowsForms;
 
 namespace ObroTia
 {
@@ -51,7 +50,7 @@ namespace ObroTia
                     {
                         // Every PID listed at a post needs a matching patient record, because p.id
                         // is read outside the try.
-                        Patient p = DATAobjects.patient.Find(x => x.id == mc[i].patient[j].PID);
+                        Patient p = DATAobjects.patient.Find(x => x.id == mc[i].patient[j].Pid);
                         txt += p.id + "~";
                         txt += p.name + "~";
                         txt += p.vorname + "~";
@@ -77,7 +76,7 @@ namespace ObroTia
                     // The last patient is written separately so its transport field can end with
                     // °. Every PID listed at a post needs a matching patient record, because p1.id
                     // is read outside the try.
-                    Patient p1 = DATAobjects.patient.Find(x => x.id == mc[i].patient[mc[i].patient.Count - 1].PID);
+                    Patient p1 = DATAobjects.patient.Find(x => x.id == mc[i].patient[mc[i].patient.Count - 1].Pid);
                     txt += p1.id + "~";
                     txt += p1.name + "~";
                     txt += p1.vorname + "~";

@@ -8,10 +8,6 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Media;
 using GMap.NET;
-using GMap.NET.WindowsForms;
-using GMap.NET.WindowsForms.Markers;
-using GMap.NET.WindowsForms.ToolTips;
-using GMap.NET.Internals;
 
 namespace ObroTia
 {
@@ -22,25 +18,25 @@ namespace ObroTia
             NetworkMutex.WaitOne();
             int uID = (int)result.AsyncState;
             byte[] b;
-            b = tcpStream.Find(Tfind => Tfind.uid == uID).streambyte;
+            b = tcpStream.Find(Tfind => Tfind.id == uID).streambyte;
             if (b[0] == 0)       //Client möchte sich abmelden
             {
-                tcpStream.Find(Tfind => Tfind.uid == uID).stream.Close();
+                tcpStream.Find(Tfind => Tfind.id == uID).stream.Close();
                 removeClient(uID);
-                tcpStream.Remove(tcpStream.Find(Tfind => Tfind.uid == uID));
+                tcpStream.Remove(tcpStream.Find(Tfind => Tfind.id == uID));
                 NetworkMutex.ReleaseMutex();
             }
             else //Client sendet Befehl
             {
-                int length = tcpStream.Find(Tfind => Tfind.uid == uID).streambyte[0] * 1024; //Achtung: streambyte muss in Block aus 1024 unterteilt werden
+                int length = tcpStream.Find(Tfind => Tfind.id == uID).streambyte[0] * 1024; //Achtung: streambyte muss in Block aus 1024 unterteilt werden
                 b = new byte[length];
                 try
                 {
-                    tcpStream.Find(Tfind => Tfind.uid == uID).stream.Read(b, 0, length);
+                    tcpStream.Find(Tfind => Tfind.id == uID).stream.Read(b, 0, length);
                 }
                 catch
                 {
-                    tcpStream.RemoveAt(tcpStream.FindIndex(TFind => TFind.uid == uID));
+                    tcpStream.RemoveAt(tcpStream.FindIndex(TFind => TFind.id == uID));
 
                     NetworkMutex.ReleaseMutex();
                     ERROR("Verbindung zum Client " + uID + " ist abgebrochen", "N0001");
@@ -63,13 +59,13 @@ namespace ObroTia
                     }
                     catch
                     {
-                        tcpStream.RemoveAt(tcpStream.FindIndex(TFind => TFind.uid == uID));
+                        tcpStream.RemoveAt(tcpStream.FindIndex(TFind => TFind.id == uID));
                         NetworkMutex.ReleaseMutex();
                         ERROR("Verbindung zum Client " + uID + " ist abgebrochen", "N0002");
                         removeClient(uID);
                         return;
                     }
-                    int user = tcpStream.Find(UserFind => UserFind.uid == uID).uid;
+                    int user = tcpStream.Find(UserFind => UserFind.id == uID).uid;
                     switch (command)
                     {
                         // 1: << Anmeldung >>
@@ -254,7 +250,7 @@ namespace ObroTia
                                             emdata = emdata + DATAobjects.einsatzmittelSAN[em].typ + "°";
                                             emdata = emdata + DATAobjects.einsatzmittelSAN[em].funkruf + "°";
                                             emdata = emdata + DATAobjects.einsatzmittelSAN[em].qualifikation + "°";
-                                            List<EinsatzmittelStatus> stati = DATAobjects.einsatzmittelSAN[em].statuslist.FindAll(Tfind => Tfind.Einsatz == einsatzID);
+                                            List<EinsatzmittelStatus> stati = DATAobjects.einsatzmittelSAN[em].statuslist.FindAll(Tfind => Tfind.Eid == einsatzID);
                                             stati.Sort(new StatusComparer());
                                             emdata = emdata + stati[0].Status + "°";
                                             emdata = emdata + stati[0].Zeit.Year + "°" + stati[0].Zeit.Month + "°" + stati[0].Zeit.Day + "°" + stati[0].Zeit.Hour + "°" + stati[0].Zeit.Minute + "°" + stati[0].Zeit.Second + "°";
@@ -278,7 +274,7 @@ namespace ObroTia
                                                         zoID = zo.ZOid + "°";
                                                         zoName = DATAobjects.krankenhäuser.Find(Tfind => Tfind.id == zo.ZOid).name + "°";
                                                     }
-                                                    else if (zo.ZOart == 3)
+                                                    else if (zo.ZOart == 2)
                                                     {
                                                         zoArt = "2°";
                                                         zoID = "-1°";
@@ -664,7 +660,7 @@ namespace ObroTia
                                                         edata = edata + DATAobjects.einsatzmittelSAN[k].typ + "°";
                                                         edata = edata + DATAobjects.einsatzmittelSAN[k].funkruf + "°";
                                                         edata = edata + DATAobjects.einsatzmittelSAN[k].qualifikation + "°";
-                                                        List<EinsatzmittelStatus> stati = DATAobjects.einsatzmittelSAN[k].statuslist.FindAll(Tfind => Tfind.Einsatz == EinsatzID);
+                                                        List<EinsatzmittelStatus> stati = DATAobjects.einsatzmittelSAN[k].statuslist.FindAll(Tfind => Tfind.Eid == EinsatzID);
                                                         stati.Sort(new StatusComparer());
                                                         edata = edata + stati[0].Status + "°";
                                                         edata = edata + stati[0].Zeit.Year + "°" + stati[0].Zeit.Month + "°" + stati[0].Zeit.Day + "°" + stati[0].Zeit.Hour + "°" + stati[0].Zeit.Minute + "°" + stati[0].Zeit.Second + "°";
@@ -1525,9 +1521,9 @@ namespace ObroTia
                             int blockLength = StreamSizing(b);
                             b = new byte[1];
                             b[0] = (byte)blockLength;
-                            tcpStream.Find(Tfind => Tfind.uid == uID).stream.Write(b, 0, 1);
+                            tcpStream.Find(Tfind => Tfind.id == uID).stream.Write(b, 0, 1);
                             b = System.Text.Encoding.Default.GetBytes(sendmsg.PadRight(blockLength * 1024, '\0'));
-                            tcpStream.Find(Tfind => Tfind.uid == uID).stream.Write(b, 0, blockLength * 1024);
+                            tcpStream.Find(Tfind => Tfind.id == uID).stream.Write(b, 0, blockLength * 1024);
                             sendmsg = "";
                         }
                         sendmsg = sendmsg + send[a];
@@ -1538,9 +1534,9 @@ namespace ObroTia
                     int LL = StreamSizing(b);
                     b = new byte[1];
                     b[0] = (byte)LL;
-                    tcpStream.Find(Tfind => Tfind.uid == uID).stream.Write(b, 0, 1);
+                    tcpStream.Find(Tfind => Tfind.id == uID).stream.Write(b, 0, 1);
                     b = System.Text.Encoding.Default.GetBytes(sendmsg.PadRight(LL * 1024, '\0'));
-                    tcpStream.Find(Tfind => Tfind.uid == uID).stream.Write(b, 0, LL * 1024);
+                    tcpStream.Find(Tfind => Tfind.id == uID).stream.Write(b, 0, LL * 1024);
                 }
                 Thread.Sleep(100);
                 if (sendAll.Count != 0)
@@ -1558,7 +1554,7 @@ namespace ObroTia
                     XsendToAll(sendmsg.Substring(0, sendmsg.Length - 1) + "*");
                 }
                 Thread.Sleep(500);
-                tcpStream.Find(Tfind => Tfind.uid == uID).stream.BeginRead(tcpStream.Find(Tfind => Tfind.uid == uID).streambyte, 0, 1, newServerInput, uID);
+                tcpStream.Find(Tfind => Tfind.id == uID).stream.BeginRead(tcpStream.Find(Tfind => Tfind.id == uID).streambyte, 0, 1, newServerInput, uID);
                 NetworkMutex.ReleaseMutex();
             }
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Melrator;
 using Melrator.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -415,8 +414,8 @@ namespace ObroTia {
                         OleDBcommand.Connection = OleDBconnection;
                         OleDBcommand.CommandText = "INSERT INTO Benutzer (Benutzername, VorNachname, Passwort)VALUES (@Name, @User, @Passwort)";
                         OleDBcommand.Parameters.Clear();
-                        OleDBcommand.Parameters.Add("@Name", OleDbType.VarChar).Value = tbxUSERname.Text;
                         OleDBcommand.Parameters.Add("@User", OleDbType.VarChar).Value = tbxUSERuser.Text;
+                        OleDBcommand.Parameters.Add("@Name", OleDbType.VarChar).Value = tbxUSERname.Text;
                         OleDBcommand.Parameters.Add("@Passwort", OleDbType.VarChar).Value = CreateMD5(tbxUSERpasswort1.Text);
                         OleDBcommand.ExecuteNonQuery();
 

@@ -4,9 +4,7 @@ using System.Drawing;
 using System.Net;
 using System.Net.Mail;
 using System.Windows.Forms;
-using Melrator.Com;
 using Melrator.IO;
-using Melrator.System;
 
 namespace ObroTia
 {

@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Linq;
 using GMap.NET;
-using GMap.NET.WindowsForms;
-using GMap.NET.WindowsForms.Markers;
 using System.Data.OleDb;
 
 namespace ObroTia
@@ -730,6 +728,83 @@ namespace ObroTia
             catch
             {
                 ERROR("Lesefehler in der Einsatzdatenbank - Transport konnte nicht geladen werden", "D0021");
+            }
+            DATAobjects.einsatzM.ReleaseMutex();
+            OleDBmutex.ReleaseMutex();
+        }
+        /// <summary>
+        /// Loads the event data and the database version from the table Info.
+        /// </summary>
+        private void OleDBreadRinfo()
+        {
+            OleDBmutex.WaitOne();
+            DATAobjects.einsatzM.WaitOne();
+            // A database whose head data can't be read has no version, so it is not taken as active.
+            DATAobjects.VersionDB = "";
+            try
+            {
+                OleDbConnection dbverbindung = new OleDbConnection();
+                OleDbCommand dbkommando = new OleDbCommand();
+                dbverbindung.ConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
+                dbverbindung.Open();
+                dbkommando.Connection = dbverbindung;
+                dbkommando.CommandText = "SELECT Veranstaltung, Objekt, Ort, xPos, yPos, Veranstalter, TelefonVeranstalter, Version FROM Info";
+                OleDbDataReader reader = dbkommando.ExecuteReader();
+                if (reader.Read())
+                {
+                    DATAobjects.VVeranstaltung = reader[0].ToString();
+                    DATAobjects.VObjekt = reader[1].ToString();
+                    DATAobjects.VOrt = reader[2].ToString();
+                    DATAobjects.VLocation = new PointLatLng(Convert.ToDouble(reader[3].ToString()), Convert.ToDouble(reader[4].ToString()));
+                    DATAobjects.VVeranstalter = reader[5].ToString();
+                    DATAobjects.VTelefonVeranstalter = reader[6].ToString();
+                    DATAobjects.VersionDB = reader[7].ToString();
+                }
+                reader.Close();
+                dbverbindung.Close();
+            }
+            catch
+            {
+                ERROR("Lesefehler in der Einsatzdatenbank - Veranstaltung konnte nicht geladen werden", "D0040");
+            }
+            DATAobjects.einsatzM.ReleaseMutex();
+            OleDBmutex.ReleaseMutex();
+        }
+        /// <summary>
+        /// Loads the ambulance vehicles into DATAobjects.rettungsmittelSAN.
+        /// </summary>
+        private void OleDBreadRrettungsmittel()
+        {
+            OleDBmutex.WaitOne();
+            DATAobjects.einsatzM.WaitOne();
+            try
+            {
+                OleDbConnection dbverbindung = new OleDbConnection();
+                OleDbCommand dbkommando = new OleDbCommand();
+                dbverbindung.ConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
+                dbverbindung.Open();
+                dbkommando.Connection = dbverbindung;
+                dbkommando.CommandText = "SELECT ID, Typ, Funkruf, MEDqualifikation, Funkkanal, FMS, Melder FROM Rettungsmittel";
+                OleDbDataReader reader = dbkommando.ExecuteReader();
+                DATAobjects.rettungsmittelSAN.Clear();
+                for (int i = 0; reader.Read(); i++)
+                {
+                    Rettungsmittel dasRM = new Rettungsmittel();
+                    Int32.TryParse(reader[0].ToString(), out dasRM.id);
+                    dasRM.typ = reader[1].ToString();
+                    dasRM.funkruf = reader[2].ToString();
+                    Int32.TryParse(reader[3].ToString(), out dasRM.medQualifikation);
+                    dasRM.funkkanal = reader[4].ToString();
+                    dasRM.FMS = reader[5].ToString();
+                    dasRM.melder = reader[6].ToString();
+                    DATAobjects.rettungsmittelSAN.Add(dasRM);
+                }
+                reader.Close();
+                dbverbindung.Close();
+            }
+            catch
+            {
+                ERROR("Lesefehler in der Einsatzdatenbank - Rettungsmittel konnten nicht geladen werden", "D0041");
             }
             DATAobjects.einsatzM.ReleaseMutex();
             OleDBmutex.ReleaseMutex();

@@ -3,9 +3,6 @@ using System.Data.OleDb;
 using System.Windows.Forms;
 
 using GMap.NET;
-using GMap.NET.WindowsForms;
-using GMap.NET.WindowsForms.Markers;
-using GMap.NET.WindowsForms.ToolTips;
 
 namespace ObroTia
 {

@@ -5,10 +5,7 @@ using System.Data.OleDb;
 using System.IO.Ports;
 using System.Net.Sockets;
 using System.Windows.Forms;
-using GMap.NET.WindowsForms;
 using GMap.NET;
-using GMap.NET.WindowsForms.Markers;
-using GMap.NET.WindowsForms.ToolTips;
 
 namespace ObroTia
 {

@@ -13,9 +13,6 @@ using System.Net.Sockets;
 using System.Xml.Serialization;
 
 using GMap.NET;
-using GMap.NET.WindowsForms;
-using GMap.NET.WindowsForms.Markers;
-using GMap.NET.WindowsForms.ToolTips;
 
 namespace ObroTia
 {

@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Web;
 using GMap.NET;
-using GMap.NET.WindowsForms;
-using GMap.NET.WindowsForms.Markers;
 using System.Data.OleDb;
 using System.Collections.Generic;
 using System.Linq;
@@ -290,10 +288,9 @@ namespace ObroTia
                     temp += teamEinsatz1.qualifikation.ToString() + "°";
 
                 List<EinsatzmittelStatus> NortzhilfeSort1;
-                // Status 3 and 4 entries are ignored. Only index 0 after sorting with
-                // StatusComparer is sent, so at least one other entry for this incident must
-                // exist.
-                NortzhilfeSort1 = teamEinsatz1.statuslist.FindAll(x => x.Eid == test1.id && x.Status != 3 && x.Status != 4);
+                // Index 0 after sorting with StatusComparer is the unit's current status in this
+                // incident.
+                NortzhilfeSort1 = teamEinsatz1.statuslist.FindAll(x => x.Eid == test1.id);
                 NortzhilfeSort1.Sort(new StatusComparer());
 
                 temp += NortzhilfeSort1[0].Status.ToString() + "°";
@@ -355,8 +352,8 @@ namespace ObroTia
                 temp += patientEinsatz1.schlüssel + "°";
                 temp += patientEinsatz1.status + "°";
                 List<PatientEinsatzmittel> TestSort1;
-                TestSort1 = patientEinsatz1.einsatzmittel.FindAll(x => x.Eid == test1.id && x.status != 3 && x.status != 4);
-                // Status 3 and 4 entries are skipped. No units gives "keine Zuweisung". Up to four
+                TestSort1 = patientEinsatz1.einsatzmittel.FindAll(x => x.Eid == test1.id);
+                // No units gives "keine Zuweisung". Up to four
                 // radio names are joined by newlines. More than four gives the first three
                 // followed by "...", e.g. five units give "A\nB\nC\n...°".
                 if (TestSort1.Count == 0)

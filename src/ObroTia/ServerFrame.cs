@@ -75,8 +75,8 @@ namespace ObroTia
             // The cast keeps only the low 8 bits, so size must stay within 0..255; 256 would go
             // out as 0.
             header[0] = (byte)size;
-            // For example, size 3 pads s to 3072 characters. PadRight never truncates, so text
-            // already longer than that is sent whole.
+            // For example, size 3 pads s to 3072 characters. Exactly size * 1024 bytes are sent, as
+            // the header announces; a character of two bytes only pushes padding past that end.
             data = System.Text.Encoding.Default.GetBytes(s.PadRight(size * 1024, '\0'));
             for (int e = 0; e < tcpStream.Count; e++)
             {
@@ -88,7 +88,7 @@ namespace ObroTia
                     // The 500 ms limit bounds how long a single client can stall a write.
                     tcpStream[e].stream.WriteTimeout = 500;
                     tcpStream[e].stream.Write(header, 0, 1);
-                    tcpStream[e].stream.Write(data, 0, data.Length);
+                    tcpStream[e].stream.Write(data, 0, size * 1024);
                     tcpStream[e].stream.WriteTimeout = timeout;
                 }
                 catch
