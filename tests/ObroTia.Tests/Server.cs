@@ -30,7 +30,8 @@ namespace ObroTia.Tests
         {
             Ordner = Path.Combine(Path.GetTempPath(), "obrotia-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Ordner);
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Benutzer.accdb"), Path.Combine(Ordner, "Benutzer.accdb"));
+            foreach (string db in new[] { "Benutzer.accdb", "Einsatzvorlage.accdb" })
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, db), Path.Combine(Ordner, db));
             Environment.CurrentDirectory = Ordner;
             TcpListener frei = new TcpListener(IPAddress.Loopback, 0);
             frei.Start();
@@ -88,6 +89,16 @@ namespace ObroTia.Tests
         }
 
         /// <summary>
+        /// Shows the tab that holds the button and clicks it (on the UI thread).
+        /// </summary>
+        public void Klick(string button)
+        {
+            Button b = Feld<Button>(button);
+            Feld<TabControl>("tabControl1").SelectedTab = (TabPage)b.Parent;
+            b.PerformClick();
+        }
+
+        /// <summary>
         /// Starts a handler on the UI thread without waiting for it, so that the dialogs it opens
         /// can be answered.
         /// </summary>
@@ -142,6 +153,68 @@ namespace ObroTia.Tests
                 Feld<ComboBox>(fd, "fileNameComboBox").Text = pfad;
                 Feld<Button>(fd, "openSaveButton").PerformClick();
             });
+        }
+
+        /// <summary>
+        /// Makes a user on the users tab, as a person at the server does.
+        /// </summary>
+        public void NeuerBenutzer(string name, string user, string passwort)
+        {
+            Ui(() =>
+            {
+                Feld<ListBox>("lbxUSER").SelectedItem = "[neuer Benutzer]";
+                Feld<TextBox>("tbxUSERname").Text = name;
+                Feld<TextBox>("tbxUSERuser").Text = user;
+                Feld<TextBox>("tbxUSERpasswort1").Text = passwort;
+                Feld<TextBox>("tbxUSERpasswort2").Text = passwort;
+                Klick("btnUSERsave");
+            });
+        }
+
+        /// <summary>
+        /// Makes a new incident database with NewEinsatz at pfad and gives back its path in tbxDATAplan.
+        /// </summary>
+        public string NeueDatenbank(string pfad, string veranstaltung)
+        {
+            Starte(() => Klick("button1"));
+            NewEinsatz dialog = null;
+            Warte(() => (dialog = Ui(() => Application.OpenForms.OfType<NewEinsatz>().FirstOrDefault(f => f.Visible))) != null);
+            Ui(() =>
+            {
+                Feld<TextBox>(dialog, "tbxVeranstaltung").Text = veranstaltung;
+                Feld<TextBox>(dialog, "tbxObjekt").Text = "Messehalle 3";
+                Feld<TextBox>(dialog, "tbxOrt").Text = "Musterstadt";
+                Feld<TextBox>(dialog, "tbxLat").Text = "52.5";
+                Feld<TextBox>(dialog, "tbxLng").Text = "13.25";
+                Feld<TextBox>(dialog, "tbxVeranstalter").Text = "Verein e.V.";
+                Feld<TextBox>(dialog, "tbxTelefonVeranstalter").Text = "0301234";
+                Starte(() => dialog.AcceptButton.PerformClick());
+            });
+            Datei(pfad);
+            Warte(() => Ui(() => Feld<TextBox>("tbxDATAplan").Text) == pfad);
+            return pfad;
+        }
+
+        /// <summary>
+        /// Opens an incident database through the file dialog of btnDATAplanOFD.
+        /// </summary>
+        public void Oeffne(string pfad)
+        {
+            Starte(() => Klick("btnDATAplanOFD"));
+            Datei(pfad);
+            Warte(() => Ui(() => Feld<TextBox>("tbxDATAplan").Text) == pfad && Ui(() => Feld<Label>("lblStatus").Text) == "AKTIV");
+        }
+
+        /// <summary>
+        /// Makes sure an incident database is open, and two users exist, for the client tests.
+        /// </summary>
+        public void Bereit()
+        {
+            if (Ui(() => Feld<Label>("lblStatus").Text) == "AKTIV")
+                return;
+            Oeffne(NeueDatenbank(Path.Combine(Ordner, "Einsatz.accdb"), "Stadtfest"));
+            NeuerBenutzer("Anna Arm", "anna", "geheim1");
+            NeuerBenutzer("Bernd Bein", "bernd", "geheim2");
         }
 
         public Client Anmelden(string user, string passwort, byte arbeitsplatz = 1)
@@ -273,6 +346,12 @@ namespace ObroTia.Tests
 
         public void Dispose()
         {
+            try
+            {
+                Abmelden();
+                Thread.Sleep(200);
+            }
+            catch { }
             Tcp.Close();
         }
     }
