@@ -48,7 +48,7 @@ namespace ObroTia
 
                 // This is recorded whether or not the versions matched. On a mismatch the path box
                 // was just cleared, so the entry holds an empty path.
-                letzteDB.Add(new LastDBs(DateTime.Now, DATAobjects.VVeranstaltung, tbxDATAplan.Text));
+                letzteDB.Insert(0, new LastDBs(DateTime.Now, DATAobjects.VVeranstaltung, tbxDATAplan.Text));
                 saveINI();
             }
         }
@@ -170,7 +170,7 @@ namespace ObroTia
                     MessageBox.Show("FEHLER\n\nDie Datenbank konnte nicht geladen werden, da die Datenbankversion von der aktuellen Softwareversion abweicht.", "ObroTia " + DATAobjects.Version, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
 
-                letzteDB.Add(new LastDBs(DateTime.Now, DATAobjects.VVeranstaltung, tbxDATAplan.Text));
+                letzteDB.Insert(0, new LastDBs(DateTime.Now, DATAobjects.VVeranstaltung, tbxDATAplan.Text));
                 saveINI();
             }
                 

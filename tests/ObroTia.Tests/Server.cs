@@ -25,11 +25,13 @@ namespace ObroTia.Tests
         public ServerFrame Frame;
         public int Port;
         public string Ordner;
+        public string Datenbank;
 
         public Server()
         {
             Ordner = Path.Combine(Path.GetTempPath(), "obrotia-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Ordner);
+            Datenbank = Path.Combine(Ordner, "Einsatz.accdb");
             foreach (string db in new[] { "Benutzer.accdb", "Einsatzvorlage.accdb" })
                 File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, db), Path.Combine(Ordner, db));
             Environment.CurrentDirectory = Ordner;
@@ -212,7 +214,7 @@ namespace ObroTia.Tests
         {
             if (Ui(() => Feld<Label>("lblStatus").Text) == "AKTIV")
                 return;
-            Oeffne(NeueDatenbank(Path.Combine(Ordner, "Einsatz.accdb"), "Stadtfest"));
+            Oeffne(NeueDatenbank(Datenbank, "Stadtfest"));
             NeuerBenutzer("Anna Arm", "anna", "geheim1");
             NeuerBenutzer("Bernd Bein", "bernd", "geheim2");
         }
