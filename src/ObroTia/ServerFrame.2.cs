@@ -240,7 +240,7 @@ namespace ObroTia
                                 bool added = addEMzE(einsatzID, einsatzmittelID, zeit);
                                 if (added)
                                 {
-                                    AUTOETB(user, "Das Einsatzmittel \"" + DATAobjects.einsatzmittelSAN.Find(Tfind => Tfind.id == einsatzmittelID).funkruf + " [EMid: " + einsatzmittelID + "] wurde zum Einsatz [Eid: " + einsatzID + "] hinzugefügt");
+                                    AUTOETB(user, "Das Einsatzmittel \"" + DATAobjects.einsatzmittelSAN.Find(Tfind => Tfind.id == einsatzmittelID).funkruf + "\" [EMid: " + einsatzmittelID + "] wurde zum Einsatz [Eid: " + einsatzID + "] hinzugefügt");
                                     string emdata = "11°";
                                     for (int em = 0; em < DATAobjects.einsatzmittelSAN.Count; em++)
                                     {
