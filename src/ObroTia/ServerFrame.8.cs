@@ -691,7 +691,9 @@ namespace ObroTia
                         "INSERT INTO Patienten (Status, [Name], Vorname, Geburtsdatum, Geschlecht, Straße, Postleitzahl, Ort, Telefon, Einstufung, Schlüssel, Info) " +
                         "VALUES (@Status, @Name, @Vorname, @Geburtsdatum, @Geschlecht, @Straße, @Postleitzahl, @Ort, @Telefon, @Einstufung, @Schlüssel, @Info)";
 
-                    // Every new patient starts with Status 1 in both branches.
+                    // Every new patient starts with Status 1 in both branches, in the table and in
+                    // the patient object that goes into the list.
+                    patient.status = 1;
                     OleDBcommand.Parameters.Add("@Status", OleDbType.Integer).Value = 1;
                     OleDBcommand.Parameters.Add("@Name", OleDbType.VarChar).Value = patient.name;
                     OleDBcommand.Parameters.Add("@Vorname", OleDbType.VarChar).Value = patient.vorname;
@@ -788,6 +790,7 @@ namespace ObroTia
                         "INSERT INTO Patienten (Status, [Name], Vorname, Geburtsdatum, Geschlecht, Straße, Postleitzahl, Ort, Telefon, Einstufung, Schlüssel, Info) " +
                         "VALUES (@Status, @Name, @Vorname, @Geburtsdatum, @Geschlecht, @Straße, @Postleitzahl, @Ort, @Telefon, @Einstufung, @Schlüssel, @Info)";
 
+                    patient.status = 1;
                     OleDBcommand.Parameters.Add("@Status", OleDbType.Integer).Value = 1;
                     OleDBcommand.Parameters.Add("@Name", OleDbType.VarChar).Value = patient.name;
                     OleDBcommand.Parameters.Add("@Vorname", OleDbType.VarChar).Value = patient.vorname;
