@@ -480,10 +480,9 @@ namespace ObroTia
                 if (k == -1)
                 {
                     DATAobjects.einsatz.Find(x => x.id == Eid).patienten.Add(Pid);
-                    // This assigns the caller's list object itself, so later changes made through
-                    // pem also show in the patient. It replaces the assignments for every Eid, not
-                    // only this one.
-                    DATAobjects.patient.Find(x => x.id == Pid).einsatzmittel = pem;
+                    // Added to the patient's assignments, so those in other incidents stay, as
+                    // their rows do.
+                    DATAobjects.patient.Find(x => x.id == Pid).einsatzmittel.AddRange(pem);
                 }
 
                 OleDBcon.Close();
