@@ -538,13 +538,13 @@ namespace ObroTia
                                                 {
                                                     emListe = emListe + DATAobjects.einsatzmittelSAN.Find(Tfind => Tfind.id == zwEM[z].EMid).funkruf;
                                                 }
-                                                pdata = pdata + emListe + "°";
                                             }
                                             catch
                                             {
                                                 break;
                                             }
                                         }
+                                        pdata = pdata + emListe + "°";
                                     }
                                     else if (pEid == -1)
                                     {
