@@ -249,7 +249,8 @@ namespace ObroTia
                 // OLE DB binds these parameters by position, not by name, so @KHid, @KHtext and
                 // @KHinfo fill ZOid, ZOtext and ZOinfo only because they are added in that order.
                 // Any reordering of the SET list needs the same reordering here. Status is always
-                // written as 2, whatever it.status holds.
+                // written as 2, and it.status is set to match for the list entry below.
+                it.status = 2;
                 command.Parameters.Add("@Status", OleDbType.Integer).Value = 2;
                 command.Parameters.Add("@MCid", OleDbType.Integer).Value = it.MCid;
                 command.Parameters.Add("@KHid", OleDbType.Integer).Value = it.ZOid;
