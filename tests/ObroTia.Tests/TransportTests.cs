@@ -68,6 +68,13 @@ namespace ObroTia.Tests
                 Assert.Equal(new[] { "2", "1", pid + "", mc + "", mc2 + "", "", "True", "False" }, t.Skip(3).Take(8));
                 Assert.Equal(new[] { "2", "0", "" }, t.Skip(22));
 
+                // saved without units it is dispatched but makes no incident
+                c.Sende("68°" + tid + "°" + mc + "°" + mc2 + "°Zelt°False°False°0°");
+                t = Transport(c.Warte("108"), pid);
+                Assert.Equal(new[] { "2", "2", pid + "", mc + "", mc2 + "", "Zelt", "False", "False" }, t.Skip(3).Take(8));
+                Assert.Equal("0", t[23]);
+                Assert.Equal(new[] { "2|Zelt|0" }, Anlegen.Zeilen(server, "SELECT Status, ZOtext, Eid FROM Transport WHERE ID=" + tid, 3));
+
                 c.Sende("68°" + tid + "°" + mc + "°" + mc2 + "°°True°True°1°" + itw + "°");
                 List<string[]> einsatz = c.Warte("10");
                 int eid = int.Parse(einsatz[0][1]);
