@@ -480,10 +480,9 @@ namespace ObroTia
                 if (k == -1)
                 {
                     DATAobjects.einsatz.Find(x => x.id == Eid).patienten.Add(Pid);
-                    // This assigns the caller's list object itself, so later changes made through
-                    // pem also show in the patient. It replaces the assignments for every Eid, not
-                    // only this one.
-                    DATAobjects.patient.Find(x => x.id == Pid).einsatzmittel = pem;
+                    // Added to the patient's assignments, so those in other incidents stay, as
+                    // their rows do.
+                    DATAobjects.patient.Find(x => x.id == Pid).einsatzmittel.AddRange(pem);
                 }
 
                 OleDBcon.Close();
@@ -691,7 +690,9 @@ namespace ObroTia
                         "INSERT INTO Patienten (Status, [Name], Vorname, Geburtsdatum, Geschlecht, Straße, Postleitzahl, Ort, Telefon, Einstufung, Schlüssel, Info) " +
                         "VALUES (@Status, @Name, @Vorname, @Geburtsdatum, @Geschlecht, @Straße, @Postleitzahl, @Ort, @Telefon, @Einstufung, @Schlüssel, @Info)";
 
-                    // Every new patient starts with Status 1 in both branches.
+                    // Every new patient starts with Status 1 in both branches, in the table and in
+                    // the patient object that goes into the list.
+                    patient.status = 1;
                     OleDBcommand.Parameters.Add("@Status", OleDbType.Integer).Value = 1;
                     OleDBcommand.Parameters.Add("@Name", OleDbType.VarChar).Value = patient.name;
                     OleDBcommand.Parameters.Add("@Vorname", OleDbType.VarChar).Value = patient.vorname;
@@ -788,6 +789,7 @@ namespace ObroTia
                         "INSERT INTO Patienten (Status, [Name], Vorname, Geburtsdatum, Geschlecht, Straße, Postleitzahl, Ort, Telefon, Einstufung, Schlüssel, Info) " +
                         "VALUES (@Status, @Name, @Vorname, @Geburtsdatum, @Geschlecht, @Straße, @Postleitzahl, @Ort, @Telefon, @Einstufung, @Schlüssel, @Info)";
 
+                    patient.status = 1;
                     OleDBcommand.Parameters.Add("@Status", OleDbType.Integer).Value = 1;
                     OleDBcommand.Parameters.Add("@Name", OleDbType.VarChar).Value = patient.name;
                     OleDBcommand.Parameters.Add("@Vorname", OleDbType.VarChar).Value = patient.vorname;
