@@ -161,19 +161,19 @@ namespace ObroTia {
                 byte[] Byte = new byte[256];
 
                 //Sende ID an den Client
-                Byte = Encoding.Default.GetBytes(tcpStream.ElementAt(islocal).id.ToString().PadRight(Byte.Length, '\0'));
-                tcpStream.ElementAt(islocal).stream.Write(Byte, 0, Byte.Length);
+                Byte = Encoding.Default.GetBytes(tcpStream.Find(x => x.id == tcpIDint).id.ToString().PadRight(Byte.Length, '\0'));
+                tcpStream.Find(x => x.id == tcpIDint).stream.Write(Byte, 0, Byte.Length);
                 //APType vom Client bekommen
                 Byte = new byte[256];
-                tcpStream.ElementAt(islocal).stream.Read(Byte, 0, 1);
+                tcpStream.Find(x => x.id == tcpIDint).stream.Read(Byte, 0, 1);
                 APid = Byte[0];
 
                 //Sende Version
                 Byte = new byte[256];
                 Byte = Encoding.Default.GetBytes(DATAobjects.Version.PadRight(Byte.Length, '\0'));
-                tcpStream.ElementAt(islocal).stream.Write(Byte, 0, Byte.Length);
+                tcpStream.Find(x => x.id == tcpIDint).stream.Write(Byte, 0, Byte.Length);
                 Byte = new byte[256];
-                tcpStream.ElementAt(islocal).stream.Read(Byte, 0, 1);
+                tcpStream.Find(x => x.id == tcpIDint).stream.Read(Byte, 0, 1);
 
 
                 //Warte auf die Zugangsdaten
@@ -183,11 +183,11 @@ namespace ObroTia {
                     //Durchführung der Schreib- und Leseprozesse
                     //Username
                     Byte = new byte[256];
-                    tcpStream.ElementAt(islocal).stream.Read(Byte, 0, Byte.Length);
+                    tcpStream.Find(x => x.id == tcpIDint).stream.Read(Byte, 0, Byte.Length);
                     string suser = bytetostring(Byte);
                     //Passwort
                     Byte = new byte[256];
-                    tcpStream.ElementAt(islocal).stream.Read(Byte, 0, Byte.Length);
+                    tcpStream.Find(x => x.id == tcpIDint).stream.Read(Byte, 0, Byte.Length);
                     string spass = bytetostring(Byte);
 
                     //USER (U), PASSWORD (P), LOGGED (Y)
@@ -205,17 +205,17 @@ namespace ObroTia {
                     }
 
                     Byte = Encoding.Default.GetBytes(check.PadRight(Byte.Length, '\0'));
-                    tcpStream.ElementAt(islocal).stream.Write(Byte, 0, Byte.Length);
+                    tcpStream.Find(x => x.id == tcpIDint).stream.Write(Byte, 0, Byte.Length);
                 }
 
                 Byte = new byte[256];
                 Byte = Encoding.Default.GetBytes(users[il1].name.PadRight(Byte.Length, '\0'));
-                tcpStream[islocal].stream.Write(Byte, 0, Byte.Length);
-                tcpStream[islocal].uid = users[il1].id;
+                tcpStream.Find(x => x.id == tcpIDint).stream.Write(Byte, 0, Byte.Length);
+                tcpStream.Find(x => x.id == tcpIDint).uid = users[il1].id;
 
                 //Überträgt die Daten
 
-                tcpStream[islocal].stream.BeginRead(tcpStream[islocal].streambyte, 0, 1, new AsyncCallback(newServerInput), tcpStream[islocal].id);
+                tcpStream.Find(x => x.id == tcpIDint).stream.BeginRead(tcpStream.Find(x => x.id == tcpIDint).streambyte, 0, 1, new AsyncCallback(newServerInput), tcpStream.Find(x => x.id == tcpIDint).id);
 
                 Thread.Sleep(500);
 
