@@ -230,7 +230,7 @@ namespace ObroTia {
                 Byte = Encoding.Default.GetBytes(s.PadRight((tmpI) * 1024, '\0'));
                 tcpStream.Find(x => x.id == tcpIDint).stream.Write(Byte, 0, (tmpI) * 1024);
 
-                NeuerClient(tcpID - 1, users.ElementAt(il1).name, ((IPEndPoint)tcpClient.ElementAt(il).client.Client.RemoteEndPoint).Address.ToString());
+                NeuerClient(tcpIDint, users.ElementAt(il1).name, ((IPEndPoint)tcpClient.ElementAt(il).client.Client.RemoteEndPoint).Address.ToString());
 
             }
             catch { }

@@ -90,6 +90,7 @@ namespace ObroTia.Tests
 
             server.Ui(() =>
             {
+                IntPtr handle = lvi.Handle;
                 lvi.Items[1].Selected = true;
                 typeof(Control).GetMethod("OnDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(lvi, new object[] { EventArgs.Empty });
             });

@@ -26,6 +26,7 @@ namespace ObroTia.Tests
         public int Port;
         public string Ordner;
         public string Datenbank;
+        public System.Drawing.Color Startfarbe;
 
         public Server()
         {
@@ -54,6 +55,7 @@ namespace ObroTia.Tests
             ui.IsBackground = true;
             ui.Start();
             Warte(() => Frame != null && Frame.IsHandleCreated && Ui(() => Feld<Label>(Frame, "lblStatus").Text) == "KEINE DATENBANK GELADEN");
+            Startfarbe = Ui(() => Feld<Panel>(Frame, "panStatus").BackColor);
         }
 
         public static T Feld<T>(object o, string name)

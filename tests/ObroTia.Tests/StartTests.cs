@@ -1,3 +1,5 @@
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using ObroTia;
 using Xunit;
@@ -21,9 +23,58 @@ namespace ObroTia.Tests
             Assert.Equal(server.Port.ToString(), server.Ui(() => server.Feld<Label>("lblPORT").Text));
             Server.Warte(() => server.Ui(() => server.Feld<Label>("lblTime").Text) != "");
             Assert.Matches(@"^\w+, \d\d\.\d\d\.\d{4}$", server.Ui(() => server.Feld<Label>("lblDate").Text));
-            Assert.Equal(System.Drawing.Color.Yellow, server.Ui(() => server.Feld<Panel>("panStatus").BackColor));
+            Assert.Equal(System.Drawing.Color.Yellow, server.Startfarbe);
             using (Client c = new Client(server.Port))
                 Assert.True(c.Id > 0);
+        }
+
+        ListViewItem Client(string id)
+        {
+            return server.Ui(() => server.Feld<ListView>("lviClients").Items.Cast<ListViewItem>().FirstOrDefault(i => i.Text == id));
+        }
+
+        [Fact]
+        public void Clientliste_bei_Anmeldung_und_Abmeldung_und_Lesefehler_in_der_Fehlerliste()
+        {
+            server.Bereit();
+            Client anna = server.Anmelden("anna", "geheim1", 1);
+            using (Client bernd = server.Anmelden("bernd", "geheim2", 2))
+            {
+                Server.Warte(() => Client(bernd.Id.ToString()) != null);
+                ListViewItem a = Client(anna.Id.ToString());
+                Assert.Equal(new[] { anna.Id.ToString(), "Anna Arm", "Einsatzdisposition", "127.0.0.1" }, server.Ui(() => a.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text).ToArray()));
+                Assert.Equal("Übersicht", server.Ui(() => Client(bernd.Id.ToString()).SubItems[2].Text));
+                anna.Dispose();
+                Server.Warte(() => Client(anna.Id.ToString()) == null);
+                Assert.NotNull(Client(bernd.Id.ToString()));
+            }
+
+            // Eine Datei ohne Tabellen: jeder Loader meldet seinen Lesefehler
+            string leer = Path.Combine(server.Ordner, "Leer.accdb");
+            File.WriteAllBytes(leer, new byte[0]);
+            server.Starte(() => server.Klick("btnDATAplanOFD"));
+            server.Datei(leer);
+            Assert.StartsWith("FEHLER", server.Meldung());
+            string[] codes = server.Ui(() => server.Feld<ListView>("lviError").Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text).ToArray());
+            Assert.Contains("D0005", codes);
+            Assert.Contains("D0040", codes);
+            Assert.Contains("Lesefehler in der Einsatzdatenbank - Einsätze konnten nicht geladen werden", server.Ui(() => server.Feld<ListView>("lviError").Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text).ToArray()));
+            server.Oeffne(server.Datenbank);
+        }
+
+        [Fact]
+        public void Schliessen_bietet_die_Fehlermail_an_und_fragt_bei_verbundenen_Clients()
+        {
+            server.Bereit();
+            using (Client anna = server.Anmelden("anna", "geheim1"))
+            {
+                anna.Sende("39°987654°nichts°");
+                anna.Frame();
+                server.Starte(() => server.Frame.Close());
+                Assert.StartsWith("DEVELOPMENT", server.Meldung("No"));
+                Assert.StartsWith("ACHTUNG", server.Meldung("No"));
+                Assert.True(server.Ui(() => server.Frame.Visible));
+            }
         }
     }
 }
