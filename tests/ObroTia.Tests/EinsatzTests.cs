@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Data.OleDb;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -16,71 +15,6 @@ namespace ObroTia.Tests
         public EinsatzTests(Server server)
         {
             this.server = server;
-        }
-
-        /// <summary>
-        /// Makes a unit with master-data command 64 and gives back its id.
-        /// </summary>
-        internal static int NeuesEinsatzmittel(Client c, string funkruf, string typ = "RTW")
-        {
-            c.Sende("64°" + funkruf + "°True°" + typ + "°K1°K2°FMS1°ISSI1°M1°3°0°");
-            c.Warte("102");
-            return DATAobjects.einsatzmittelSAN.Last(x => x.funkruf == funkruf).id;
-        }
-
-        /// <summary>
-        /// Makes a medical centre with master-data command 62 and gives back its id.
-        /// </summary>
-        internal static int NeueVersorgung(Client c, string name)
-        {
-            c.Sende("62°" + name + "°K5°K6°3°4°5°2°0°");
-            c.Warte("104");
-            return DATAobjects.versorgungSAN.Last(x => x.name == name).id;
-        }
-
-        /// <summary>
-        /// Makes an incident with command 11 and gives back the id of the reply 13.
-        /// </summary>
-        internal static int NeuerEinsatz(Client c, string objekt)
-        {
-            c.Sende("11°" + objekt + "°52.5°13.25°Hauptstr. 1°12345°Musterstadt°Meier°2024°5°6°7°8°9°Sturz°");
-            int id = int.Parse(c.Record("13")[1]);
-            c.Warte("103");
-            return id;
-        }
-
-        /// <summary>
-        /// The rows of a query on the open incident database, each row's values as objects.
-        /// </summary>
-        internal static List<object[]> Zeilen(Server server, string sql, string pfad = null)
-        {
-            OleDbConnection con = new OleDbConnection();
-            con.ConnectionString = "Data Source=" + (pfad ?? server.Ui(() => server.Feld<TextBox>("tbxDATAplan").Text)) + ";";
-            con.Open();
-            try
-            {
-                OleDbCommand cmd = new OleDbCommand();
-                cmd.Connection = con;
-                cmd.CommandText = sql;
-                List<object[]> zeilen = new List<object[]>();
-                OleDbDataReader reader = cmd.ExecuteReader();
-                while (reader.Read())
-                {
-                    List<object> z = new List<object>();
-                    for (int i = 0; ; i++)
-                    {
-                        try { z.Add(reader[i]); }
-                        catch (System.Exception) { break; }
-                    }
-                    zeilen.Add(z.ToArray());
-                }
-                reader.Close();
-                return zeilen;
-            }
-            finally
-            {
-                con.Close();
-            }
         }
 
         [Fact]
@@ -106,14 +40,14 @@ namespace ObroTia.Tests
             server.Bereit();
             // Diagnosis keys and hospitals come with the incident database
             string pfad = server.NeueDatenbank(Path.Combine(server.Ordner, "Grunddaten.accdb"), "Grunddatenfest");
-            Zeilen(server, "INSERT INTO Diagnoseschlüssel (Diagnose) VALUES ('Schädel-Hirn-Trauma')", pfad);
-            Zeilen(server, "INSERT INTO Krankenhäuser (Name, xPos, yPos, Info) VALUES ('Klinikum Süd', 52.45, 13.3, 'Notaufnahme')", pfad);
+            Anlegen.Zeilen(server, "INSERT INTO Diagnoseschlüssel (Diagnose) VALUES ('Schädel-Hirn-Trauma')", pfad);
+            Anlegen.Zeilen(server, "INSERT INTO Krankenhäuser (Name, xPos, yPos, Info) VALUES ('Klinikum Süd', 52.45, 13.3, 'Notaufnahme')", pfad);
             server.Oeffne(pfad);
             using (Client a = server.Anmelden("anna", "geheim1"))
             {
-                int em = NeuesEinsatzmittel(a, "RTW Grunddaten");
-                int mc = NeueVersorgung(a, "UHS Grunddaten");
-                int e = NeuerEinsatz(a, "Bühne Grunddaten");
+                int em = Anlegen.Einsatzmittel(a, "RTW Grunddaten");
+                int mc = Anlegen.Versorgung(a, "UHS Grunddaten");
+                int e = Anlegen.Einsatz(a, "Bühne Grunddaten");
                 string[] einsatzmittel = { "102", em.ToString(), "2", "RTW Grunddaten", "True", "RTW", "K1", "K2", "FMS1", "ISSI1", "M1", "0", "KP", "0", "0", "3", "True", "" };
                 string[] versorgung = { "104", mc.ToString(), "UHS Grunddaten", "0", "K5", "K6", "3", "4", "5", "2", "KP", "0", "0", "" };
                 string tagebuch = "Neuer Einsatz [Eid: " + e + "] - Ort: Bühne Grunddaten, Melder: Meier, Info: Sturz";
@@ -154,7 +88,7 @@ namespace ObroTia.Tests
             server.Bereit();
             using (Client a = server.Anmelden("anna", "geheim1"))
             {
-                int em = NeuesEinsatzmittel(a, "RTW Halle");
+                int em = Anlegen.Einsatzmittel(a, "RTW Halle");
                 int e;
                 using (Client b = server.Anmelden("bernd", "geheim2", 2))
                 {
@@ -177,11 +111,10 @@ namespace ObroTia.Tests
                     foreach (Client c in new[] { a, b })
                         Assert.Equal(new[] { "52.7", "13.45", "" }, c.Warte("103").First(x => x[2] == e.ToString()).Skip(9));
                 }
-                object[] zeile = Zeilen(server, "SELECT Objekt, xPos, yPos, Zeit, Aktiv FROM Einsatz WHERE ID=" + e).Single();
+                object[] zeile = Anlegen.Zeilen(server, "SELECT Objekt, xPos, yPos, Zeit, Aktiv FROM Einsatz WHERE ID=" + e).Single();
                 Assert.Equal(new object[] { "Halle 3", 52.7, 13.45, new System.DateTime(2024, 5, 6, 8, 9, 10), false }, zeile);
 
-                a.Sende("14°" + e + "°" + em + "°2024°5°6°8°15°0°");
-                a.Record("11");
+                Anlegen.Alarm(a, e, em, "2024°5°6°8°15°0");
                 a.Sende("17°" + e + "°Kranz°Karl°1980°2°3°m°Weg 1°11111°Ort°0123°2°5°Info°" + em + "°");
                 int pid = int.Parse(a.Record("12")[1]);
 

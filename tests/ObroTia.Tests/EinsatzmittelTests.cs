@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ObroTia;
 using Xunit;
-using static ObroTia.Tests.EinsatzTests;
 
 namespace ObroTia.Tests
 {
@@ -31,17 +30,16 @@ namespace ObroTia.Tests
             server.Bereit();
             using (Client a = server.Anmelden("anna", "geheim1"))
             {
-                int em1 = NeuesEinsatzmittel(a, "RTW 1/83-1");
-                int em2 = NeuesEinsatzmittel(a, "KTW 1/85-1", "KTW");
-                int mc = NeueVersorgung(a, "UHS West");
-                int e = NeuerEinsatz(a, "Zelt 4");
+                int em1 = Anlegen.Einsatzmittel(a, "RTW 1/83-1");
+                int em2 = Anlegen.Einsatzmittel(a, "KTW 1/85-1", "KTW");
+                int mc = Anlegen.Versorgung(a, "UHS West");
+                int e = Anlegen.Einsatz(a, "Zelt 4");
 
                 a.Sende("14°" + e + "°" + em1 + "°2024°5°6°10°0°0°");
                 Assert.Equal(new[] { "11", em1.ToString(), "RTW", "RTW 1/83-1", "3", "3", "2024", "5", "6", "10", "0", "0", "2", "-1", "k.A.", "" }, a.Record("11"));
                 Assert.Equal("3", Einsatzmittel(a.Warte("102"), em1)[3]);
                 Assert.Contains(DATAobjects.ETB, x => x.ereignis == "Das Einsatzmittel \"RTW 1/83-1\" [EMid: " + em1 + "] wurde zum Einsatz [Eid: " + e + "] hinzugefügt");
-                a.Sende("14°" + e + "°" + em2 + "°2024°5°6°10°1°0°");
-                a.Record("11");
+                Anlegen.Alarm(a, e, em2, "2024°5°6°10°1°0");
 
                 a.Sende("15°" + e + "°" + em1 + "°4°2024°5°6°10°5°0°");
                 List<string[]> f = a.Warte("27");
@@ -77,11 +75,10 @@ namespace ObroTia.Tests
             server.Bereit();
             using (Client a = server.Anmelden("anna", "geheim1"))
             {
-                int em = NeuesEinsatzmittel(a, "RTW Ziel");
-                int mc = NeueVersorgung(a, "UHS Ziel");
-                int e = NeuerEinsatz(a, "Tribüne");
-                a.Sende("14°" + e + "°" + em + "°2024°5°6°11°0°0°");
-                a.Record("11");
+                int em = Anlegen.Einsatzmittel(a, "RTW Ziel");
+                int mc = Anlegen.Versorgung(a, "UHS Ziel");
+                int e = Anlegen.Einsatz(a, "Tribüne");
+                Anlegen.Alarm(a, e, em, "2024°5°6°11°0°0");
 
                 // without a target: 24
                 a.Sende("15°" + e + "°" + em + "°7°2024°5°6°11°1°0°");
@@ -123,13 +120,10 @@ namespace ObroTia.Tests
             server.Bereit();
             using (Client a = server.Anmelden("anna", "geheim1"))
             {
-                int e = NeuerEinsatz(a, "Parkplatz");
-                int[] em = { NeuesEinsatzmittel(a, "RTW Frei"), NeuesEinsatzmittel(a, "RTW Wache"), NeuesEinsatzmittel(a, "RTW Defekt") };
+                int e = Anlegen.Einsatz(a, "Parkplatz");
+                int[] em = { Anlegen.Einsatzmittel(a, "RTW Frei"), Anlegen.Einsatzmittel(a, "RTW Wache"), Anlegen.Einsatzmittel(a, "RTW Defekt") };
                 foreach (int id in em)
-                {
-                    a.Sende("14°" + e + "°" + id + "°2024°5°6°12°0°0°");
-                    a.Record("11");
-                }
+                    Anlegen.Alarm(a, e, id, "2024°5°6°12°0°0");
 
                 a.Sende("15°" + e + "°" + em[0] + "°1°2024°5°6°12°1°0°");
                 a.Warte("27");
@@ -146,8 +140,8 @@ namespace ObroTia.Tests
                     Assert.Equal(status, x.status);
                     Assert.Equal(-1, x.aktEinsatz);
                     Assert.Equal(new object[] { e, 12, zeit }, new object[] { x.statuslist.Last().Eid, x.statuslist.Last().Status, x.statuslist.Last().Zeit });
-                    Assert.Equal(new object[] { status, -1 }, Zeilen(server, "SELECT Status, aktEinsatz FROM Einsatzmittel WHERE ID=" + em[i]).Single());
-                    Assert.Equal(new object[] { e, 12, zeit }, Zeilen(server, "SELECT Eid, Status, Time FROM EinsatzmittelStatus WHERE EMid=" + em[i]).Last());
+                    Assert.Equal(new object[] { status, -1 }, Anlegen.Zeilen(server, "SELECT Status, aktEinsatz FROM Einsatzmittel WHERE ID=" + em[i]).Single());
+                    Assert.Equal(new object[] { e, 12, zeit }, Anlegen.Zeilen(server, "SELECT Eid, Status, Time FROM EinsatzmittelStatus WHERE EMid=" + em[i]).Last());
                 }
                 // the units stay listed in the incident, with 12 as their last status there
                 a.Sende("10°" + e + "°");
@@ -161,8 +155,8 @@ namespace ObroTia.Tests
                 a.Warte("27");
                 Assert.Equal(2, frei.status);
                 Assert.Equal(eintraege, frei.statuslist.Count);
-                Assert.Equal(new object[] { 2, -1 }, Zeilen(server, "SELECT Status, aktEinsatz FROM Einsatzmittel WHERE ID=" + em[0]).Single());
-                Assert.Equal(eintraege, Zeilen(server, "SELECT Status FROM EinsatzmittelStatus WHERE EMid=" + em[0]).Count);
+                Assert.Equal(new object[] { 2, -1 }, Anlegen.Zeilen(server, "SELECT Status, aktEinsatz FROM Einsatzmittel WHERE ID=" + em[0]).Single());
+                Assert.Equal(eintraege, Anlegen.Zeilen(server, "SELECT Status FROM EinsatzmittelStatus WHERE EMid=" + em[0]).Count);
             }
         }
 
@@ -172,10 +166,9 @@ namespace ObroTia.Tests
             server.Bereit();
             using (Client a = server.Anmelden("anna", "geheim1"))
             {
-                int em = NeuesEinsatzmittel(a, "RTW Doppelt");
-                int e = NeuerEinsatz(a, "Eingang Nord");
-                a.Sende("14°" + e + "°" + em + "°2024°5°6°13°0°0°");
-                a.Record("11");
+                int em = Anlegen.Einsatzmittel(a, "RTW Doppelt");
+                int e = Anlegen.Einsatz(a, "Eingang Nord");
+                Anlegen.Alarm(a, e, em, "2024°5°6°13°0°0");
                 a.Sende("15°" + e + "°" + em + "°4°2024°5°6°13°1°0°");
                 a.Warte("27");
                 Einsatzmittel x = DATAobjects.einsatzmittelSAN.Find(t => t.id == em);
@@ -188,7 +181,7 @@ namespace ObroTia.Tests
                 Assert.Single(DATAobjects.einsatz.Find(t => t.id == e).einsatzmittel, em);
                 Assert.Equal(4, x.status);
                 Assert.Equal(eintraege, x.statuslist.Count);
-                Assert.Single(Zeilen(server, "SELECT EMid FROM EinsatzEinsatzmittel WHERE Eid=" + e));
+                Assert.Single(Anlegen.Zeilen(server, "SELECT EMid FROM EinsatzEinsatzmittel WHERE Eid=" + e));
             }
         }
     }

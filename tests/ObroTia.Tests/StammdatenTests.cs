@@ -16,16 +16,6 @@ namespace ObroTia.Tests
             this.server = server;
         }
 
-        /// <summary>
-        /// The broadcast frame after a master-data command: its list of typ records and the "29°" record.
-        /// </summary>
-        static List<string[]> Liste(Client c, string typ)
-        {
-            List<string[]> frame = c.Warte(typ);
-            Assert.Contains(frame, r => r[0] == "29");
-            return frame.Where(r => r[0] == typ).ToList();
-        }
-
         [Fact]
         public void Einsatzabschnitt_neu_und_aendern()
         {
@@ -34,12 +24,12 @@ namespace ObroTia.Tests
             using (Client bernd = server.Anmelden("bernd", "geheim2"))
             {
                 anna.Sende("60°Abschnitt Bühne°Florian Bühne°K1°K2°K3°K4°7°8°0301°0302°");
-                string[] neu = Liste(anna, "111").Single(r => r[3] == "Abschnitt Bühne");
+                string[] neu = Anlegen.Liste(anna, "111").Single(r => r[3] == "Abschnitt Bühne");
                 Assert.Equal(new[] { "Florian Bühne", "K1", "K2", "K3", "K4", "7", "8", "0301", "0302", "" }, neu.Skip(4));
-                Assert.Contains(Liste(bernd, "111"), r => r[2] == neu[2] && r[3] == "Abschnitt Bühne");
+                Assert.Contains(Anlegen.Liste(bernd, "111"), r => r[2] == neu[2] && r[3] == "Abschnitt Bühne");
 
                 anna.Sende("61°" + neu[2] + "°Abschnitt Süd°Florian Süd°S1°S2°S3°S4°9°10°0401°0402°");
-                string[] geaendert = Liste(anna, "111").Single(r => r[2] == neu[2]);
+                string[] geaendert = Anlegen.Liste(anna, "111").Single(r => r[2] == neu[2]);
                 Assert.Equal(new[] { "Abschnitt Süd", "Florian Süd", "S1", "S2", "S3", "S4", "9", "10", "0401", "0402", "" }, geaendert.Skip(3));
                 Einsatzabschnitt ea = DATAobjects.einsatzabschnittSAN.Single(x => x.id == int.Parse(neu[2]));
                 Assert.Equal(new object[] { "Abschnitt Süd", "Florian Süd", "S4", 9, 10, "0402" }, new object[] { ea.name, ea.funkruf, ea.funkkanal4, ea.leiter, ea.stvleiter, ea.telefon2 });
@@ -53,11 +43,11 @@ namespace ObroTia.Tests
             using (Client anna = server.Anmelden("anna", "geheim1"))
             {
                 anna.Sende("62°UHS Eingang°V1°V2°2°4°6°3°5°");
-                string[] neu = Liste(anna, "104").Single(r => r[3] == "UHS Eingang");
+                string[] neu = Anlegen.Liste(anna, "104").Single(r => r[3] == "UHS Eingang");
                 Assert.Equal(new[] { "5", "V1", "V2", "2", "4", "6", "3", "KP", "0", "0", "" }, neu.Skip(4));
 
                 anna.Sende("63°" + neu[2] + "°UHS Ausgang°W1°W2°1°3°8°2°");
-                string[] geaendert = Liste(anna, "104").Single(r => r[2] == neu[2]);
+                string[] geaendert = Anlegen.Liste(anna, "104").Single(r => r[2] == neu[2]);
                 Assert.Equal(new[] { "UHS Ausgang", "5", "W1", "W2", "1", "3", "8", "2", "KP" }, geaendert.Skip(3).Take(9));
                 MedicalCenter mc = DATAobjects.versorgungSAN.Single(x => x.id == int.Parse(neu[2]));
                 Assert.Equal(new object[] { "UHS Ausgang", 5, "W2", 1, 3, 8, 2 }, new object[] { mc.name, mc.abschnitt, mc.funkkanal2, mc.PLÄTZErot, mc.PLÄTZEgelb, mc.PLÄTZEgrün, mc.qualifikation });
@@ -71,13 +61,13 @@ namespace ObroTia.Tests
             using (Client anna = server.Anmelden("anna", "geheim1"))
             {
                 anna.Sende("64°Rotkreuz 83-1°True°RTW°E1°E2°4711°6201°M9°3°4°");
-                string[] neu = Liste(anna, "102").Single(r => r[4] == "Rotkreuz 83-1");
+                string[] neu = Anlegen.Liste(anna, "102").Single(r => r[4] == "Rotkreuz 83-1");
                 Assert.Equal(new[] { "2", "Rotkreuz 83-1", "True", "RTW", "E1", "E2", "4711", "6201", "M9", "4", "KP", "0", "0", "3", "True", "" }, neu.Skip(3));
                 Einsatzmittel em = DATAobjects.einsatzmittelSAN.Single(x => x.id == int.Parse(neu[2]));
                 Assert.Equal(-1, em.aktEinsatz);
 
                 anna.Sende("65°" + neu[2] + "°Rotkreuz 83-2°False°KTW°F1°F2°4712°6202°M8°1°");
-                string[] geaendert = Liste(anna, "102").Single(r => r[2] == neu[2]);
+                string[] geaendert = Anlegen.Liste(anna, "102").Single(r => r[2] == neu[2]);
                 Assert.Equal(new[] { "2", "Rotkreuz 83-2", "False", "KTW", "F1", "F2", "4712", "6202", "M8", "4", "KP", "0", "0", "1", "False", "" }, geaendert.Skip(3));
                 Assert.Equal(new object[] { "Rotkreuz 83-2", false, "KTW", "6202", 1, 4 }, new object[] { em.funkruf, em.transport, em.typ, em.issi, em.qualifikation, em.abschnitt });
             }
@@ -90,11 +80,11 @@ namespace ObroTia.Tests
             using (Client anna = server.Anmelden("anna", "geheim1"))
             {
                 anna.Sende("66°Schmidt°Eva°2°1°3°0°12°030111°0170222°030333°Notärztin°");
-                string[] neu = Liste(anna, "112").Single(r => r[3] == "Schmidt" && r[4] == "Eva");
+                string[] neu = Anlegen.Liste(anna, "112").Single(r => r[3] == "Schmidt" && r[4] == "Eva");
                 Assert.Equal(new[] { "3", "0", "12", "2", "1", "030111", "0170222", "030333", "Notärztin", "" }, neu.Skip(5));
 
                 anna.Sende("67°Schmidt-Berg°Eva°3°2°4°1°13°030444°0170555°030666°Leitende Notärztin°" + neu[2] + "°");
-                string[] geaendert = Liste(anna, "112").Single(r => r[2] == neu[2]);
+                string[] geaendert = Anlegen.Liste(anna, "112").Single(r => r[2] == neu[2]);
                 Assert.Equal(new[] { "Schmidt-Berg", "Eva", "4", "1", "13", "3", "2", "030444", "0170555", "030666", "Leitende Notärztin", "" }, geaendert.Skip(3));
                 Personal ek = DATAobjects.einsatzkräfteSAN.Single(x => x.id == int.Parse(neu[2]));
                 Assert.Equal(new object[] { "Schmidt-Berg", 4, 1, 13, "Leitende Notärztin" }, new object[] { ek.name, ek.einsatzabschnitt, ek.ZuordnungTyp, ek.ZuordnungID, ek.info });
@@ -126,21 +116,21 @@ namespace ObroTia.Tests
             using (Client anna = server.Anmelden("anna", "geheim1"))
             {
                 anna.Sende("60°Abschnitt West°Florian West°W1°W2°W3°W4°3°4°0501°0502°");
-                ea = Liste(anna, "111").Single(r => r[3] == "Abschnitt West")[2];
+                ea = Anlegen.Liste(anna, "111").Single(r => r[3] == "Abschnitt West")[2];
                 anna.Sende("61°" + ea + "°Abschnitt Ost°Florian Ost°O1°O2°O3°O4°5°6°0601°0602°");
-                Liste(anna, "111");
+                Anlegen.Liste(anna, "111");
                 anna.Sende("62°UHS West°X1°X2°1°2°3°2°" + ea + "°");
-                mc = Liste(anna, "104").Single(r => r[3] == "UHS West")[2];
+                mc = Anlegen.Liste(anna, "104").Single(r => r[3] == "UHS West")[2];
                 anna.Sende("63°" + mc + "°UHS Ost°Y1°Y2°4°5°6°3°");
-                Liste(anna, "104");
+                Anlegen.Liste(anna, "104");
                 anna.Sende("64°Malteser 1-83°False°KTW°G1°G2°1234°5678°M1°2°" + ea + "°");
-                em = Liste(anna, "102").Single(r => r[4] == "Malteser 1-83")[2];
+                em = Anlegen.Liste(anna, "102").Single(r => r[4] == "Malteser 1-83")[2];
                 anna.Sende("65°" + em + "°Malteser 2-83°True°RTW°H1°H2°4321°8765°M2°3°");
-                Liste(anna, "102");
+                Anlegen.Liste(anna, "102");
                 anna.Sende("66°Weber°Tom°1°2°" + ea + "°1°" + em + "°0302°0171°0303°Fahrer°");
-                ek = Liste(anna, "112").Single(r => r[3] == "Weber")[2];
+                ek = Anlegen.Liste(anna, "112").Single(r => r[3] == "Weber")[2];
                 anna.Sende("67°Weber°Tim°2°3°" + ea + "°0°" + mc + "°0304°0172°0305°Praxisanleiter°" + ek + "°");
-                Liste(anna, "112");
+                Anlegen.Liste(anna, "112");
                 anna.Sende("38°2024°6°2°9°15°0°Anna Arm°Schichtwechsel°vorläufig°");
                 etb = anna.Warte("110").Single(r => r[0] == "110" && r[11] == "Schichtwechsel")[2];
                 anna.Sende("39°" + etb + "°erledigt°");

@@ -24,9 +24,7 @@ namespace ObroTia.Tests
             server.Bereit();
             using (Client anna = server.Anmelden("anna", "geheim1"))
             {
-                anna.Sende("11°Bühne Nord°52.51°13.41°°°°Herr Kurz°2024°6°1°14°5°0°Kreislauf°");
-                string eid = anna.Record("13")[1];
-                anna.Warte("103");
+                int eid = Anlegen.Einsatz(anna, "Bühne Nord", "52.51°13.41°°°°Herr Kurz°2024°6°1°14°5°0°Kreislauf");
                 anna.Sende("35°");
                 string[] auto = anna.Warte("20").Single(r => r[0] == "20" && r[10].Contains("[Eid: " + eid + "]"));
                 Assert.Equal(new[] { "True", "Anna Arm", "Neuer Einsatz [Eid: " + eid + "] - Ort: Bühne Nord, Melder: Herr Kurz, Info: Kreislauf", "" },
@@ -53,12 +51,8 @@ namespace ObroTia.Tests
             server.Bereit();
             using (Client anna = server.Anmelden("anna", "geheim1"))
             {
-                anna.Sende("11°°52.5°13.4°Hauptstraße 5°12345°Musterstadt°°2024°6°1°15°0°0°Sturz°");
-                string eid1 = anna.Record("13")[1];
-                anna.Warte("103");
-                anna.Sende("11°°52.5°13.4°°°°Frau Lang°2024°6°1°15°1°0°Schnitt°");
-                string eid2 = anna.Record("13")[1];
-                anna.Warte("103");
+                int eid1 = Anlegen.Einsatz(anna, "", "52.5°13.4°Hauptstraße 5°12345°Musterstadt°°2024°6°1°15°0°0°Sturz");
+                int eid2 = Anlegen.Einsatz(anna, "", "52.5°13.4°°°°Frau Lang°2024°6°1°15°1°0°Schnitt");
                 Assert.Contains(DATAobjects.ETB, e => e.ereignis == "Neuer Einsatz [Eid: " + eid1 + "] - Ort: Hauptstraße 5, Musterstadt, Info: Sturz");
                 Assert.Contains(DATAobjects.ETB, e => e.ereignis == "Neuer Einsatz [Eid: " + eid2 + "] - Ort: \"k.A.\", Melder: Frau Lang, Info: Schnitt");
             }

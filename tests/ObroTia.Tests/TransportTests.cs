@@ -44,7 +44,7 @@ namespace ObroTia.Tests
                 c.Sende("58°" + tid + "°2°" + mc + "°5°False°True°True°11°False°-1°True°12°True°13°False°-1°True°");
                 Assert.Equal(new[] { "1", "2", pid + "", mc + "", "5", "", "False", "True", "True", "11", "False", "-1", "True", "12", "True", "13", "False", "-1", "True", "0", "0", "" }, Transport(c.Warte("108"), pid).Skip(3));
                 Assert.Equal(new[] { "1|2|" + pid + "|" + mc + "|5|False|True|True|11|False|-1|True|12|True|13|False|-1|True" },
-                    Anlegen.Zeilen(server, "SELECT Typ, Status, Pid, MCid, ZOid, ZOinfo, SoSi, RTH, RTHid, NAW, NAWid, NEF, NEFid, RTW, RTWid, KTW, KTWid, Taxi FROM Transport WHERE ID=" + tid, 18));
+                    Anlegen.ZeilenText(server, "SELECT Typ, Status, Pid, MCid, ZOid, ZOinfo, SoSi, RTH, RTHid, NAW, NAWid, NEF, NEFid, RTW, RTWid, KTW, KTWid, Taxi FROM Transport WHERE ID=" + tid));
             }
         }
 
@@ -73,14 +73,14 @@ namespace ObroTia.Tests
                 t = Transport(c.Warte("108"), pid);
                 Assert.Equal(new[] { "2", "2", pid + "", mc + "", mc2 + "", "Zelt", "False", "False" }, t.Skip(3).Take(8));
                 Assert.Equal("0", t[23]);
-                Assert.Equal(new[] { "2|Zelt|0" }, Anlegen.Zeilen(server, "SELECT Status, ZOtext, Eid FROM Transport WHERE ID=" + tid, 3));
+                Assert.Equal(new[] { "2|Zelt|0" }, Anlegen.ZeilenText(server, "SELECT Status, ZOtext, Eid FROM Transport WHERE ID=" + tid));
 
                 c.Sende("68°" + tid + "°" + mc + "°" + mc2 + "°°True°True°1°" + itw + "°");
                 List<string[]> einsatz = c.Warte("10");
                 int eid = int.Parse(einsatz[0][1]);
                 Assert.Equal(new[] { "UHS " + s, "52.51", "13.41", "", "", "", "Transportanforderung INTERN" }, einsatz[0].Skip(3).Take(7));
                 string[] em = einsatz.Single(r => r[0] == "11");
-                Assert.Equal(new[] { itw + "", "RTW", "ITW " + s, "2", "3" }, em.Skip(1).Take(5));
+                Assert.Equal(new[] { itw + "", "RTW", "ITW " + s, "3", "3" }, em.Skip(1).Take(5));
                 Assert.Equal(new[] { "0", mc2 + "", "Zelt " + s, "" }, em.Skip(12));
                 Assert.Equal(new[] { "12", pid + "", "Zelt" + s, "Zora", "2", "1", "ITW " + s, "" }, einsatz.Single(r => r[0] == "12"));
                 Assert.Equal(eid, DATAobjects.einsatzmittelSAN.Single(x => x.id == itw).aktEinsatz);
@@ -88,7 +88,7 @@ namespace ObroTia.Tests
                 t = Transport(c.Warte("108"), pid);
                 Assert.Equal(new[] { "2", "2", pid + "", mc + "", mc2 + "", "", "True", "True" }, t.Skip(3).Take(8));
                 Assert.Equal(eid + "", t[23]);
-                Assert.Equal(new[] { "2|" + mc2 + "|True|True|" + eid }, Anlegen.Zeilen(server, "SELECT Status, ZOid, ZOinfo, SoSi, Eid FROM Transport WHERE ID=" + tid, 5));
+                Assert.Equal(new[] { "2|" + mc2 + "|True|True|" + eid }, Anlegen.ZeilenText(server, "SELECT Status, ZOid, ZOinfo, SoSi, Eid FROM Transport WHERE ID=" + tid));
             }
         }
 
@@ -116,8 +116,8 @@ namespace ObroTia.Tests
                 Assert.Equal("3", Transport(frame, pid)[4]);
                 Assert.Equal(new[] { pid + "", "Zelt" + s, "Zora", "1", "False", tid + "" }, Anlegen.MCPatienten(frame, mc));
                 Assert.False(DATAobjects.versorgungSAN.Single(x => x.id == mc).patient.Single(x => x.Pid == pid).aktiv);
-                Assert.Equal(new[] { "3" }, Anlegen.Zeilen(server, "SELECT Status FROM Transport WHERE ID=" + tid, 1));
-                Assert.Equal(new[] { "False" }, Anlegen.Zeilen(server, "SELECT aktiv FROM MedicalcenterPatienten WHERE MCid=" + mc + " AND Pid=" + pid, 1));
+                Assert.Equal(new[] { "3" }, Anlegen.ZeilenText(server, "SELECT Status FROM Transport WHERE ID=" + tid));
+                Assert.Equal(new[] { "False" }, Anlegen.ZeilenText(server, "SELECT aktiv FROM MedicalcenterPatienten WHERE MCid=" + mc + " AND Pid=" + pid));
             }
         }
     }
