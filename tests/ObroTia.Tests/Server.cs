@@ -204,9 +204,12 @@ namespace ObroTia.Tests
         /// </summary>
         public void Oeffne(string pfad)
         {
+            // The handler records the opening in letzteDB once every table is loaded
+            List<LastDBs> letzte = Feld<List<LastDBs>>("letzteDB");
+            int anzahl = Ui(() => letzte.Count);
             Starte(() => Klick("btnDATAplanOFD"));
             Datei(pfad);
-            Warte(() => Ui(() => Feld<TextBox>("tbxDATAplan").Text) == pfad && Ui(() => Feld<Label>("lblStatus").Text) == "AKTIV");
+            Warte(() => Ui(() => letzte.Count > anzahl && letzte[0].path == pfad) && Ui(() => Feld<Label>("lblStatus").Text) == "AKTIV");
         }
 
         /// <summary>

@@ -139,10 +139,10 @@ namespace ObroTia.Tests
                 gis = anna.Record("21")[1];
             }
 
-            // The markers load last of these lists: once the marker is a new object, all are read again.
+            // After opening again the lists hold new objects, read from the file.
             GISmarker alt = DATAobjects.GISmarker.Single(x => x.id == int.Parse(gis));
             server.Oeffne(server.Ui(() => server.Feld<TextBox>("tbxDATAplan").Text));
-            Server.Warte(() => server.Ui(() => !DATAobjects.GISmarker.Contains(alt)));
+            Assert.DoesNotContain(alt, DATAobjects.GISmarker);
 
             Einsatzabschnitt a = DATAobjects.einsatzabschnittSAN.Single(x => x.id == int.Parse(ea));
             Assert.Equal(new object[] { "Abschnitt Ost", "Florian Ost", "O1", "O2", "O3", "O4", 5, 6, "0601", "0602" },
