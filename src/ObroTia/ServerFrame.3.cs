@@ -141,6 +141,7 @@ namespace ObroTia {
             int il = -1;
             int islocal = -1;
             int tcpIDint = 0;
+            idTCPstream verbindung = null;
 
             //Speichern aller wichtigen Objekte
             NetworkMutex.WaitOne();
@@ -149,6 +150,7 @@ namespace ObroTia {
                 il = tcpClient.Count - 1;
                 tcpStream.Add(new idTCPstream(tcpID, tcpClient.ElementAt(il).client.GetStream()));
                 islocal = tcpStream.Count - 1;
+                verbindung = tcpStream[islocal];
                 tcpIDint = tcpID;
                 tcpID++;
             }
@@ -161,19 +163,19 @@ namespace ObroTia {
                 byte[] Byte = new byte[256];
 
                 //Sende ID an den Client
-                Byte = Encoding.Default.GetBytes(tcpStream.Find(x => x.id == tcpIDint).id.ToString().PadRight(Byte.Length, '\0'));
-                tcpStream.Find(x => x.id == tcpIDint).stream.Write(Byte, 0, Byte.Length);
+                Byte = Encoding.Default.GetBytes(verbindung.id.ToString().PadRight(Byte.Length, '\0'));
+                verbindung.stream.Write(Byte, 0, Byte.Length);
                 //APType vom Client bekommen
                 Byte = new byte[256];
-                tcpStream.Find(x => x.id == tcpIDint).stream.Read(Byte, 0, 1);
+                verbindung.stream.Read(Byte, 0, 1);
                 APid = Byte[0];
 
                 //Sende Version
                 Byte = new byte[256];
                 Byte = Encoding.Default.GetBytes(DATAobjects.Version.PadRight(Byte.Length, '\0'));
-                tcpStream.Find(x => x.id == tcpIDint).stream.Write(Byte, 0, Byte.Length);
+                verbindung.stream.Write(Byte, 0, Byte.Length);
                 Byte = new byte[256];
-                tcpStream.Find(x => x.id == tcpIDint).stream.Read(Byte, 0, 1);
+                verbindung.stream.Read(Byte, 0, 1);
 
 
                 //Warte auf die Zugangsdaten
@@ -183,11 +185,11 @@ namespace ObroTia {
                     //Durchführung der Schreib- und Leseprozesse
                     //Username
                     Byte = new byte[256];
-                    tcpStream.Find(x => x.id == tcpIDint).stream.Read(Byte, 0, Byte.Length);
+                    verbindung.stream.Read(Byte, 0, Byte.Length);
                     string suser = bytetostring(Byte);
                     //Passwort
                     Byte = new byte[256];
-                    tcpStream.Find(x => x.id == tcpIDint).stream.Read(Byte, 0, Byte.Length);
+                    verbindung.stream.Read(Byte, 0, Byte.Length);
                     string spass = bytetostring(Byte);
 
                     //USER (U), PASSWORD (P), LOGGED (Y)
@@ -205,17 +207,17 @@ namespace ObroTia {
                     }
 
                     Byte = Encoding.Default.GetBytes(check.PadRight(Byte.Length, '\0'));
-                    tcpStream.Find(x => x.id == tcpIDint).stream.Write(Byte, 0, Byte.Length);
+                    verbindung.stream.Write(Byte, 0, Byte.Length);
                 }
 
                 Byte = new byte[256];
                 Byte = Encoding.Default.GetBytes(users[il1].name.PadRight(Byte.Length, '\0'));
-                tcpStream.Find(x => x.id == tcpIDint).stream.Write(Byte, 0, Byte.Length);
-                tcpStream.Find(x => x.id == tcpIDint).uid = users[il1].id;
+                verbindung.stream.Write(Byte, 0, Byte.Length);
+                verbindung.uid = users[il1].id;
 
                 //Überträgt die Daten
 
-                tcpStream.Find(x => x.id == tcpIDint).stream.BeginRead(tcpStream.Find(x => x.id == tcpIDint).streambyte, 0, 1, new AsyncCallback(newServerInput), tcpStream.Find(x => x.id == tcpIDint).id);
+                verbindung.stream.BeginRead(verbindung.streambyte, 0, 1, new AsyncCallback(newServerInput), verbindung.id);
 
                 Thread.Sleep(500);
 
@@ -226,9 +228,9 @@ namespace ObroTia {
                 int tmpI = StreamSizing(Byte); ;
                 Byte = new byte[1];
                 Byte[0] = (byte)(tmpI);
-                tcpStream.Find(x => x.id == tcpIDint).stream.Write(Byte, 0, 1);
+                verbindung.stream.Write(Byte, 0, 1);
                 Byte = Encoding.Default.GetBytes(s.PadRight((tmpI) * 1024, '\0'));
-                tcpStream.Find(x => x.id == tcpIDint).stream.Write(Byte, 0, (tmpI) * 1024);
+                verbindung.stream.Write(Byte, 0, (tmpI) * 1024);
 
                 NeuerClient(tcpIDint, users.ElementAt(il1).name, ((IPEndPoint)tcpClient.ElementAt(il).client.Client.RemoteEndPoint).Address.ToString());
 
