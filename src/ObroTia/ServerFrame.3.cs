@@ -168,7 +168,7 @@ namespace ObroTia {
                 //APType vom Client bekommen
                 Byte = new byte[256];
                 verbindung.stream.Read(Byte, 0, 1);
-                APid = Byte[0];
+                int apType = Byte[0];
 
                 //Sende Version
                 Byte = new byte[256];
@@ -232,7 +232,10 @@ namespace ObroTia {
                 Byte = Encoding.Default.GetBytes(s.PadRight((tmpI) * 1024, '\0'));
                 verbindung.stream.Write(Byte, 0, (tmpI) * 1024);
 
-                NeuerClient(tcpIDint, users.ElementAt(il1).name, ((IPEndPoint)tcpClient.ElementAt(il).client.Client.RemoteEndPoint).Address.ToString());
+                //APid wird im UI-Thread gesetzt, damit eine zweite Anmeldung den Arbeitsplatz nicht überschreibt
+                string name = users.ElementAt(il1).name;
+                string ip = ((IPEndPoint)tcpClient.ElementAt(il).client.Client.RemoteEndPoint).Address.ToString();
+                this.Invoke((MethodInvoker)delegate { APid = apType; NeuerClient(tcpIDint, name, ip); });
 
             }
             catch { }

@@ -254,10 +254,15 @@ namespace ObroTia.Tests
 
         public string Anmelden(byte arbeitsplatz, string user, string passwortMD5)
         {
+            Arbeitsplatz(arbeitsplatz);
+            return Zugang(user, passwortMD5);
+        }
+
+        public void Arbeitsplatz(byte arbeitsplatz)
+        {
             Stream.Write(new byte[] { arbeitsplatz }, 0, 1);
             Version = Lies256();
             Stream.Write(new byte[] { 1 }, 0, 1);
-            return Zugang(user, passwortMD5);
         }
 
         public string Zugang(string user, string passwortMD5)

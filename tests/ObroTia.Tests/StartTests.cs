@@ -37,9 +37,12 @@ namespace ObroTia.Tests
         public void Clientliste_bei_Anmeldung_und_Abmeldung_und_Lesefehler_in_der_Fehlerliste()
         {
             server.Bereit();
-            Client anna = server.Anmelden("anna", "geheim1", 1);
-            using (Client bernd = server.Anmelden("bernd", "geheim2", 2))
+            // Bernds Arbeitsplatz kommt an, bevor Anna sich anmeldet: jeder Client behält seinen eigenen
+            using (Client bernd = new Client(server.Port))
             {
+                bernd.Arbeitsplatz(2);
+                Client anna = server.Anmelden("anna", "geheim1", 1);
+                Assert.Equal("Y", bernd.Zugang("bernd", ServerFrame.CreateMD5("geheim2")));
                 Server.Warte(() => Client(bernd.Id.ToString()) != null);
                 ListViewItem a = Client(anna.Id.ToString());
                 Assert.Equal(new[] { anna.Id.ToString(), "Anna Arm", "Einsatzdisposition", "127.0.0.1" }, server.Ui(() => a.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text).ToArray()));
