@@ -19,7 +19,16 @@ namespace ObroTia
             int uID = (int)result.AsyncState;
             byte[] b;
             b = tcpStream.Find(Tfind => Tfind.id == uID).streambyte;
-            if (b[0] == 0)       //Client möchte sich abmelden
+            int gelesen;
+            try
+            {
+                gelesen = tcpStream.Find(Tfind => Tfind.id == uID).stream.EndRead(result);
+            }
+            catch
+            {
+                gelesen = 0;
+            }
+            if (b[0] == 0 || gelesen == 0)       //Client möchte sich abmelden oder hat die Verbindung geschlossen
             {
                 tcpStream.Find(Tfind => Tfind.id == uID).stream.Close();
                 removeClient(uID);
@@ -32,7 +41,13 @@ namespace ObroTia
                 b = new byte[length];
                 try
                 {
-                    tcpStream.Find(Tfind => Tfind.id == uID).stream.Read(b, 0, length);
+                    //Ein Paket kann in mehreren Teilen ankommen: lesen, bis alle Blöcke da sind
+                    for (int n = 0; n < length; n += gelesen)
+                    {
+                        gelesen = tcpStream.Find(Tfind => Tfind.id == uID).stream.Read(b, n, length - n);
+                        if (gelesen == 0)
+                            throw new System.IO.IOException("Verbindung geschlossen");
+                    }
                 }
                 catch
                 {
@@ -66,6 +81,9 @@ namespace ObroTia
                         return;
                     }
                     int user = tcpStream.Find(UserFind => UserFind.id == uID).uid;
+                    //Ein fehlerhafter Befehl wird gemeldet, die Verbindung und die übrigen Befehle bleiben
+                    try
+                    {
                     switch (command)
                     {
                         // 1: << Anmeldung >>
@@ -1507,6 +1525,11 @@ namespace ObroTia
                                 sendAll.Add(C104_MedicalCenter());
                                 break;
                             }
+                    }
+                    }
+                    catch
+                    {
+                        ERROR("Der Befehl " + command + " von Client " + uID + " konnte nicht ausgeführt werden", "N0003");
                     }
                 }
                 if (send.Count != 0)

@@ -142,6 +142,7 @@ namespace ObroTia {
             int islocal = -1;
             int tcpIDint = 0;
             idTCPstream verbindung = null;
+            bool logged = false;
 
             //Speichern aller wichtigen Objekte
             NetworkMutex.WaitOne();
@@ -179,7 +180,6 @@ namespace ObroTia {
 
 
                 //Warte auf die Zugangsdaten
-                bool logged = false;
                 int il1 = -1;
                 while (!logged) {
                     //Durchführung der Schreib- und Leseprozesse
@@ -194,17 +194,18 @@ namespace ObroTia {
 
                     //USER (U), PASSWORD (P), LOGGED (Y)
                     string check = "U"; //Wenn kein Nutzer gefunden wird
-                    for (int i = 0; i < users.Count; i++) {
-                        if (users.ElementAt(i).username == suser) {
-                            check = "P"; //Falsches Passwort
-                            if (users.ElementAt(i).passwort == spass) {
-                                check = "Y";
-                                logged = true;
-                                il1 = i;
+                    lock (users)
+                        for (int i = 0; i < users.Count; i++) {
+                            if (users.ElementAt(i).username == suser) {
+                                check = "P"; //Falsches Passwort
+                                if (users.ElementAt(i).passwort == spass) {
+                                    check = "Y";
+                                    logged = true;
+                                    il1 = i;
+                                }
+                                i = users.Count;
                             }
-                            i = users.Count;
                         }
-                    }
 
                     Byte = Encoding.Default.GetBytes(check.PadRight(Byte.Length, '\0'));
                     verbindung.stream.Write(Byte, 0, Byte.Length);
@@ -238,7 +239,15 @@ namespace ObroTia {
                 this.Invoke((MethodInvoker)delegate { APid = apType; NeuerClient(tcpIDint, name, ip); });
 
             }
-            catch { }
+            catch {
+                //Eine abgebrochene Anmeldung gibt ihre Verbindung frei
+                if (!logged && verbindung != null) {
+                    NetworkMutex.WaitOne();
+                    verbindung.stream.Close();
+                    tcpStream.Remove(verbindung);
+                    NetworkMutex.ReleaseMutex();
+                }
+            }
         }
         public void NeuerClient(int ClientID, string Name, string IP) {
             if (this.InvokeRequired) {
@@ -290,8 +299,8 @@ namespace ObroTia {
             Einsatztagebuch einsatztagebuch = new Einsatztagebuch();
 
             OleDBmutex.WaitOne();
+            OleDbConnection OleDBconnection = new OleDbConnection();
             try {
-                OleDbConnection OleDBconnection = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
                 OleDBconnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 OleDBconnection.Open();
@@ -430,11 +439,14 @@ namespace ObroTia {
                         OleDbDataReader reader = OleDBcommand.ExecuteReader();
                         int i = 0;
                         int tmp;
-                        users.Clear();
-                        while (reader.Read() && i < 500) {
-                            int.TryParse(reader[0].ToString(), out tmp);
-                            users.Add(new User(tmp, reader[1].ToString(), reader[3].ToString(), reader[2].ToString(), 0));
-                            i++;
+                        //Die Superuser bleiben hinter den Benutzern der Datenbank
+                        lock (users) {
+                            users.RemoveAll(x => x.id >= 0);
+                            while (reader.Read() && i < 500) {
+                                int.TryParse(reader[0].ToString(), out tmp);
+                                users.Insert(i, new User(tmp, reader[1].ToString(), reader[3].ToString(), reader[2].ToString(), 0));
+                                i++;
+                            }
                         }
                         OleDBconnection.Close();
                         Variablen.Mdatenbank.ReleaseMutex();
@@ -493,11 +505,14 @@ namespace ObroTia {
                 OleDbDataReader reader = OleDBcommand.ExecuteReader();
                 int tmpI = 0;
                 int tmp;
-                users.Clear();
-                while (reader.Read() && tmpI < 500) {
-                    int.TryParse(reader[0].ToString(), out tmp);
-                    users.Add(new User(tmp, reader[1].ToString(), reader[3].ToString(), reader[2].ToString(), 0));
-                    tmpI++;
+                //Die Superuser bleiben hinter den Benutzern der Datenbank
+                lock (users) {
+                    users.RemoveAll(x => x.id >= 0);
+                    while (reader.Read() && tmpI < 500) {
+                        int.TryParse(reader[0].ToString(), out tmp);
+                        users.Insert(tmpI, new User(tmp, reader[1].ToString(), reader[3].ToString(), reader[2].ToString(), 0));
+                        tmpI++;
+                    }
                 }
                 OleDBconnection.Close();
                 lbxUSER.Items.Clear();
@@ -583,8 +598,8 @@ namespace ObroTia {
         private int newEinsatz(Einsatz einsatz) {
             OleDBmutex.WaitOne();
             int returnint = -1;
+            OleDbConnection OleDBconnection = new OleDbConnection();
             try {
-                OleDbConnection OleDBconnection = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
                 OleDBconnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 OleDBconnection.Open();
@@ -620,6 +635,7 @@ namespace ObroTia {
             }
             catch {
                 OleDBconnection.Close();
+                ERROR("Der neue Einsatz konnte nicht angelegt werden", "D0042");
             }
             OleDBmutex.ReleaseMutex();
             return returnint;
@@ -628,8 +644,8 @@ namespace ObroTia {
         private int OleDBsaveEinsatz(Einsatz einsatz) {
             OleDBmutex.WaitOne();
             int returnint = -1;
+            OleDbConnection OleDBconnection = new OleDbConnection();
             try {
-                OleDbConnection OleDBconnection = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
                 OleDBconnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 OleDBconnection.Open();
@@ -653,6 +669,7 @@ namespace ObroTia {
                 OleDBcommand.Parameters.Add("@id", OleDbType.Integer).Value = einsatz.id;
                 OleDBcommand.ExecuteNonQuery();
                 DATAobjects.einsatz[DATAobjects.einsatz.FindIndex(x => x.id == einsatz.id)] = einsatz;
+                returnint = einsatz.id;
                 OleDBconnection.Close();
             }
             catch {

@@ -39,17 +39,17 @@ namespace ObroTia
                 {
                     panStatus.BackColor = Color.Green;
                     lblStatus.Text = "AKTIV";
+
+                    // Only a database that was loaded is recorded; a rejected one would leave an
+                    // entry with an empty path.
+                    letzteDB.Insert(0, new LastDBs(DateTime.Now, DATAobjects.VVeranstaltung, tbxDATAplan.Text));
+                    saveINI();
                 }
                 else
                 {
                     tbxDATAplan.Text = "";
                     MessageBox.Show("FEHLER\n\nDie Datenbank konnte nicht geladen werden, da die Datenbankversion von der aktuellen Softwareversion abweicht.", "ObroTia " + DATAobjects.Version, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
-
-                // This is recorded whether or not the versions matched. On a mismatch the path box
-                // was just cleared, so the entry holds an empty path.
-                letzteDB.Insert(0, new LastDBs(DateTime.Now, DATAobjects.VVeranstaltung, tbxDATAplan.Text));
-                saveINI();
             }
         }
         private void saveINI()
@@ -163,15 +163,14 @@ namespace ObroTia
                 {
                     panStatus.BackColor = Color.Green;
                     lblStatus.Text = "AKTIV";
+                    letzteDB.Insert(0, new LastDBs(DateTime.Now, DATAobjects.VVeranstaltung, tbxDATAplan.Text));
+                    saveINI();
                 }
                 else
                 {
                     tbxDATAplan.Text = "";
                     MessageBox.Show("FEHLER\n\nDie Datenbank konnte nicht geladen werden, da die Datenbankversion von der aktuellen Softwareversion abweicht.", "ObroTia " + DATAobjects.Version, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
-
-                letzteDB.Insert(0, new LastDBs(DateTime.Now, DATAobjects.VVeranstaltung, tbxDATAplan.Text));
-                saveINI();
             }
                 
         }

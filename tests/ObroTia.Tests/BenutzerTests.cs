@@ -65,6 +65,9 @@ namespace ObroTia.Tests
             });
             Assert.Equal(new[] { "cc", ServerFrame.CreateMD5("neu2") }, Gespeichert("Carla Cordes"));
             using (server.Anmelden("cc", "neu2")) { }
+            // the built-in users stay after the list was read again: a wrong password, not an unknown user
+            using (Client monitor = new Client(server.Port))
+                Assert.Equal("P", monitor.Anmelden(1, "$monitor", ServerFrame.CreateMD5("falsch")));
         }
 
         [Fact]

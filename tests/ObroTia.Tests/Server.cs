@@ -308,13 +308,30 @@ namespace ObroTia.Tests
         /// </summary>
         public void Sende(params string[] records)
         {
+            byte[] b = Rahmen(records);
+            Stream.Write(b, 0, b.Length);
+        }
+
+        /// <summary>
+        /// Sends one frame in two writes, the second after a pause, as a large frame can arrive.
+        /// </summary>
+        public void SendeInZweiTeilen(params string[] records)
+        {
+            byte[] b = Rahmen(records);
+            Stream.Write(b, 0, 1025);
+            Thread.Sleep(300);
+            Stream.Write(b, 1025, b.Length - 1025);
+        }
+
+        byte[] Rahmen(string[] records)
+        {
             string s = string.Join("^", records.Select(r => Id + "°" + r));
             byte[] text = Encoding.Default.GetBytes(s);
             int n = text.Length / 1024 + 1;
             byte[] b = new byte[1 + n * 1024];
             b[0] = (byte)n;
             text.CopyTo(b, 1);
-            Stream.Write(b, 0, b.Length);
+            return b;
         }
 
         public void Abmelden()

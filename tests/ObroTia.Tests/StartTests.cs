@@ -66,6 +66,28 @@ namespace ObroTia.Tests
         }
 
         [Fact]
+        public void Rahmen_in_zwei_Teilen_und_fehlerhafter_Befehl_lassen_die_Verbindung_stehen()
+        {
+            server.Bereit();
+            using (Client anna = server.Anmelden("anna", "geheim1"))
+            {
+                // a frame of two blocks whose second block comes later is read whole
+                string ereignis = new string('x', 1500);
+                anna.SendeInZweiTeilen("38°2024°6°1°14°20°30°Anna Arm°" + ereignis + "°Bemerkung°");
+                Assert.Contains(anna.Warte("110"), r => r[0] == "110" && r[11] == ereignis && r[12] == "Bemerkung");
+
+                // a change of an unknown incident is reported; the other command of the frame is answered
+                int eid = Anlegen.Einsatz(anna, "Zelt Fehler");
+                int fehler = server.Ui(() => server.Feld<ListView>("lviError").Items.Count);
+                anna.Sende("12°987654°Halle°52.6°13.35°°°°°2024°5°6°8°9°10°°True°", "10°" + eid + "°");
+                Assert.Equal("10", anna.Frame()[0].Split('°')[0]);
+                Assert.Equal(new[] { "N0003" }, server.Ui(() => server.Feld<ListView>("lviError").Items.Cast<ListViewItem>().Skip(fehler).Select(i => i.SubItems[2].Text).ToArray()));
+                anna.Sende("35°");
+                anna.Warte("20");
+            }
+        }
+
+        [Fact]
         public void Schliessen_bietet_die_Fehlermail_an_und_fragt_bei_verbundenen_Clients()
         {
             server.Bereit();

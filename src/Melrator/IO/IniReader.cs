@@ -44,11 +44,11 @@ namespace Melrator.IO
             string inhalt = File.ReadAllText(path);
             string[] data = inhalt.Split(cut0, StringSplitOptions.RemoveEmptyEntries);
 
-            // Starts at 1 to skip the title line written by the INIwriter constructor. The split
-            // drops empty lines.
-            for(int i = 1; i < data.Count(); i++)
+            // Only the value lines written by addValue start with §; the title line of the INIwriter
+            // constructor (which may be empty, so that the split drops it) and comments are skipped.
+            for(int i = 0; i < data.Count(); i++)
             {
-                if (data[i].Substring(0, 2) != "//")
+                if (data[i].StartsWith("§"))
                 {
                     string[] concrete = data[i].Split(cut1, StringSplitOptions.None);
                     // concrete[0] is the text before §, which is empty for lines written by

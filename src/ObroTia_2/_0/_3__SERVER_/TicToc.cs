@@ -17,7 +17,7 @@ namespace ObroTia_2._0._3__SERVER_
         public static void toc()
         {
             TimeSpan RunTime = DateTime.Now - dtstart;
-            System.Windows.Forms.MessageBox.Show("Zeit: " + RunTime.Seconds + "." + RunTime.Milliseconds.ToString().PadLeft(3, '0') + "s", "TicToc");
+            System.Windows.Forms.MessageBox.Show("Zeit: " + (int)RunTime.TotalSeconds + "." + RunTime.Milliseconds.ToString().PadLeft(3, '0') + "s", "TicToc");
         }
     }
 }
