@@ -20,9 +20,9 @@ namespace ObroTia
             // in opposite orders can block each other for good.
             OleDBmutex.WaitOne();
             DATAobjects.einsatzM.WaitOne();
+            OleDbConnection dbverbindung = new OleDbConnection();
             try
             {
-                OleDbConnection dbverbindung = new OleDbConnection();
                 OleDbCommand dbkommando = new OleDbCommand();
                 // Each call opens its own connection to the file at OleDBadressEinsatz through the
                 // ACE 12.0 provider. That provider must be installed for the process's bitness.
@@ -59,6 +59,7 @@ namespace ObroTia
             }
             catch
             {
+                dbverbindung.Close();
                 ERROR("Lesefehler in der Einsatzdatenbank - ETB konnte nicht geladen werden", "D0001");
             }
             // The releases sit after the catch, so they run both after a full load and after a
@@ -73,9 +74,9 @@ namespace ObroTia
         {
             OleDBmutex.WaitOne();
             DATAobjects.einsatzM.WaitOne();
+            OleDbConnection dbverbindung = new OleDbConnection();
             try
             {
-                OleDbConnection dbverbindung = new OleDbConnection();
                 OleDbCommand dbkommando = new OleDbCommand();
                 dbverbindung.ConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 dbverbindung.Open();
@@ -100,6 +101,7 @@ namespace ObroTia
             }
             catch
             {
+                dbverbindung.Close();
                 ERROR("Lesefehler in der Einsatzdatenbank - GIS Marker konnten nicht geladen werden", "D0002");
             }
             DATAobjects.einsatzM.ReleaseMutex();
@@ -115,9 +117,9 @@ namespace ObroTia
         {
             OleDBmutex.WaitOne();
             DATAobjects.einsatzM.WaitOne();
+            OleDbConnection dbverbindung = new OleDbConnection();
             try
             {
-                OleDbConnection dbverbindung = new OleDbConnection();
                 OleDbCommand dbkommando = new OleDbCommand();
                 dbverbindung.ConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 dbverbindung.Open();
@@ -207,6 +209,7 @@ namespace ObroTia
             }
             catch
             {
+                dbverbindung.Close();
                 ERROR("Lesefehler in der Einsatzdatenbank - Einsätze konnten nicht geladen werden", "D0005");
             }
             DATAobjects.einsatzM.ReleaseMutex();
@@ -221,9 +224,9 @@ namespace ObroTia
         {
             OleDBmutex.WaitOne();
             DATAobjects.einsatzM.WaitOne();
+            OleDbConnection dbverbindung = new OleDbConnection();
             try
             {
-                OleDbConnection dbverbindung = new OleDbConnection();
                 OleDbCommand dbkommando = new OleDbCommand();
                 dbverbindung.ConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 dbverbindung.Open();
@@ -324,6 +327,7 @@ namespace ObroTia
             }
             catch
             {
+                dbverbindung.Close();
                 ERROR("Lesefehler in der Einsatzdatenbank - Einsatzmittel konnten nicht geladen werden", "D0028");
             }
             DATAobjects.einsatzM.ReleaseMutex();
@@ -336,9 +340,9 @@ namespace ObroTia
         {
             OleDBmutex.WaitOne();
             DATAobjects.einsatzM.WaitOne();
+            OleDbConnection dbverbindung = new OleDbConnection();
             try
             {
-                OleDbConnection dbverbindung = new OleDbConnection();
                 OleDbCommand dbkommando = new OleDbCommand();
                 dbverbindung.ConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 dbverbindung.Open();
@@ -371,6 +375,7 @@ namespace ObroTia
             }
             catch
             {
+                dbverbindung.Close();
                 ERROR("Lesefehler in der Einsatzdatenbank - Einsatzkräfte konnten nicht geladen werden", "D0029");
             }
             DATAobjects.einsatzM.ReleaseMutex();
@@ -384,9 +389,9 @@ namespace ObroTia
         {
             OleDBmutex.WaitOne();
             DATAobjects.einsatzM.WaitOne();
+            OleDbConnection dbverbindung = new OleDbConnection();
             try
             {
-                OleDbConnection dbverbindung = new OleDbConnection();
                 OleDbCommand dbkommando = new OleDbCommand();
                 dbverbindung.ConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 dbverbindung.Open();
@@ -478,6 +483,7 @@ namespace ObroTia
             }
             catch
             {
+                dbverbindung.Close();
                 ERROR("Lesefehler in der Einsatzdatenbank - Patienten konnten nicht geladen werden", "D0030");
             }
             DATAobjects.einsatzM.ReleaseMutex();
@@ -490,9 +496,9 @@ namespace ObroTia
         {
             OleDBmutex.WaitOne();
             DATAobjects.einsatzM.WaitOne();
+            OleDbConnection dbverbindung = new OleDbConnection();
             try
             {
-                OleDbConnection dbverbindung = new OleDbConnection();
                 OleDbCommand dbkommando = new OleDbCommand();
                 dbverbindung.ConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 dbverbindung.Open();
@@ -550,6 +556,7 @@ namespace ObroTia
             }
             catch
             {
+                dbverbindung.Close();
                 ERROR("Lesefehler in der Einsatzdatenbank - MedicalCenter konnten nicht geladen werden", "D0031");
             }
             DATAobjects.einsatzM.ReleaseMutex();
@@ -562,9 +569,9 @@ namespace ObroTia
         {
             OleDBmutex.WaitOne();
             DATAobjects.einsatzM.WaitOne();
+            OleDbConnection dbverbindung = new OleDbConnection();
             try
             {
-                OleDbConnection dbverbindung = new OleDbConnection();
                 OleDbCommand dbkommando = new OleDbCommand();
                 dbverbindung.ConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 dbverbindung.Open();
@@ -596,6 +603,7 @@ namespace ObroTia
                 dbverbindung.Close();
             }
             catch (Exception) {
+                dbverbindung.Close();
                 ERROR("Lesefehler in der Einsatzdatenbank - Einsatabschnitte konnte nicht geladen werden", "D0025");
             }
             DATAobjects.einsatzM.ReleaseMutex();
@@ -608,9 +616,9 @@ namespace ObroTia
         {
             OleDBmutex.WaitOne();
             DATAobjects.einsatzM.WaitOne();
+            OleDbConnection dbverbindung = new OleDbConnection();
             try
             {
-                OleDbConnection dbverbindung = new OleDbConnection();
                 OleDbCommand dbkommando = new OleDbCommand();
                 dbverbindung.ConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 dbverbindung.Open();
@@ -634,6 +642,7 @@ namespace ObroTia
             }
             catch (Exception)
             {
+                dbverbindung.Close();
                 ERROR("Lesefehler in der Einsatzdatenbank - Diagnoseschlüssel konnte nicht geladen werden", "D0026");
             }
             DATAobjects.einsatzM.ReleaseMutex();
@@ -646,9 +655,9 @@ namespace ObroTia
         {
             OleDBmutex.WaitOne();
             DATAobjects.einsatzM.WaitOne();
+            OleDbConnection dbverbindung = new OleDbConnection();
             try
             {
-                OleDbConnection dbverbindung = new OleDbConnection();
                 OleDbCommand dbkommando = new OleDbCommand();
                 dbverbindung.ConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 dbverbindung.Open();
@@ -671,6 +680,7 @@ namespace ObroTia
             }
             catch
             {
+                dbverbindung.Close();
                 ERROR("Lesefehler in der Einsatzdatenbank - Krankenhaus konnte nicht geladen werden", "D0027");
             }
             DATAobjects.einsatzM.ReleaseMutex();
@@ -683,9 +693,9 @@ namespace ObroTia
         {
             OleDBmutex.WaitOne();
             DATAobjects.einsatzM.WaitOne();
+            OleDbConnection dbverbindung = new OleDbConnection();
             try
             {
-                OleDbConnection dbverbindung = new OleDbConnection();
                 OleDbCommand dbkommando = new OleDbCommand();
                 dbverbindung.ConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 dbverbindung.Open();
@@ -727,6 +737,7 @@ namespace ObroTia
             }
             catch
             {
+                dbverbindung.Close();
                 ERROR("Lesefehler in der Einsatzdatenbank - Transport konnte nicht geladen werden", "D0021");
             }
             DATAobjects.einsatzM.ReleaseMutex();
@@ -741,9 +752,9 @@ namespace ObroTia
             DATAobjects.einsatzM.WaitOne();
             // A database whose head data can't be read has no version, so it is not taken as active.
             DATAobjects.VersionDB = "";
+            OleDbConnection dbverbindung = new OleDbConnection();
             try
             {
-                OleDbConnection dbverbindung = new OleDbConnection();
                 OleDbCommand dbkommando = new OleDbCommand();
                 dbverbindung.ConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 dbverbindung.Open();
@@ -765,6 +776,7 @@ namespace ObroTia
             }
             catch
             {
+                dbverbindung.Close();
                 ERROR("Lesefehler in der Einsatzdatenbank - Veranstaltung konnte nicht geladen werden", "D0040");
             }
             DATAobjects.einsatzM.ReleaseMutex();
@@ -777,9 +789,9 @@ namespace ObroTia
         {
             OleDBmutex.WaitOne();
             DATAobjects.einsatzM.WaitOne();
+            OleDbConnection dbverbindung = new OleDbConnection();
             try
             {
-                OleDbConnection dbverbindung = new OleDbConnection();
                 OleDbCommand dbkommando = new OleDbCommand();
                 dbverbindung.ConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 dbverbindung.Open();
@@ -804,6 +816,7 @@ namespace ObroTia
             }
             catch
             {
+                dbverbindung.Close();
                 ERROR("Lesefehler in der Einsatzdatenbank - Rettungsmittel konnten nicht geladen werden", "D0041");
             }
             DATAobjects.einsatzM.ReleaseMutex();

@@ -17,10 +17,10 @@ namespace ObroTia
         {
             OleDBmutex.WaitOne();
 
+            OleDbConnection OleDBconnection = new OleDbConnection();
             try
             {
                 //update status
-                OleDbConnection OleDBconnection = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
                 OleDBconnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 OleDBconnection.Open();
@@ -82,9 +82,9 @@ namespace ObroTia
         /// </summary>
         public void EKsave(Personal EK)
         {
+            OleDbConnection OleDBconnection = new OleDbConnection();
             try
             {
-                OleDbConnection OleDBconnection = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
                 OleDBconnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 OleDBconnection.Open();
@@ -132,9 +132,9 @@ namespace ObroTia
         /// </summary>
         public int EKnew(Personal EK)
         {
+            OleDbConnection OleDBconnection = new OleDbConnection();
             try
             {
-                OleDbConnection OleDBconnection = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
                 OleDBconnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 OleDBconnection.Open();
@@ -185,6 +185,7 @@ namespace ObroTia
         /// </summary>
         public int EMnew(Einsatzmittel EM)
         {
+            OleDbConnection OleDBconnection = new OleDbConnection();
             try
             {
                 // status and aktEinsatz are set here before the insert, so whatever the caller put
@@ -198,14 +199,13 @@ namespace ObroTia
                 DateTime d2 = new DateTime(d.Year,d.Month,d.Day,d.Hour,d.Minute,d.Second); 
                 EinsatzmittelStatus status = new EinsatzmittelStatus();
                 status.Eid = -1;
-                status.Status = (int)STATUS.EM.Einsatzbereit;
+                status.Status = (int)STATUS.EM.Abkömmlich;
                 status.Zeit = d2;
                 // The entry is added before any database write, so it stays in EM.statuslist even
                 // when the inserts fail.
                 EM.statuslist.Add(status);
                 
 
-                OleDbConnection OleDBconnection = new OleDbConnection();
                 OleDbCommand OleDBcommand1 = new OleDbCommand();
                 OleDBconnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 OleDBconnection.Open();
@@ -265,9 +265,9 @@ namespace ObroTia
         /// </summary>
         public void EMsave(Einsatzmittel EM)
         {
+            OleDbConnection OleDBconnection = new OleDbConnection();
             try
             {
-                OleDbConnection OleDBconnection = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
                 OleDBconnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 OleDBconnection.Open();
@@ -312,9 +312,9 @@ namespace ObroTia
         /// </summary>
         public int MCnew(MedicalCenter MC)
         {
+            OleDbConnection OleDBconnection = new OleDbConnection();
             try
             {
-                OleDbConnection OleDBconnection = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
                 OleDBconnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 OleDBconnection.Open();
@@ -357,9 +357,9 @@ namespace ObroTia
         /// </summary>
         public void MCsave(MedicalCenter MC)
         {
+            OleDbConnection OleDBconnection = new OleDbConnection();
             try
             {
-                OleDbConnection OleDBconnection = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
                 OleDBconnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 OleDBconnection.Open();
@@ -402,9 +402,9 @@ namespace ObroTia
         /// </summary>
         public int EAnew(Einsatzabschnitt EA)
         {
+            OleDbConnection OleDBconnection = new OleDbConnection();
             try
             {
-                OleDbConnection OleDBconnection = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
                 OleDBconnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 OleDBconnection.Open();
@@ -450,9 +450,9 @@ namespace ObroTia
         /// </summary>
         public void EAsave(Einsatzabschnitt EA)
         {
+            OleDbConnection OleDBconnection = new OleDbConnection();
             try
             {
-                OleDbConnection OleDBconnection = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
                 OleDBconnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 OleDBconnection.Open();
@@ -502,10 +502,10 @@ namespace ObroTia
         {
             OleDBmutex.WaitOne();
 
+            OleDbConnection OleDBconnection = new OleDbConnection();
             try
             {
                 //update status
-                OleDbConnection OleDBconnection = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
                 OleDBconnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 OleDBconnection.Open();
@@ -549,9 +549,9 @@ namespace ObroTia
         {
             OleDBmutex.WaitOne();
 
+            OleDbConnection OleDBconnection = new OleDbConnection();
             try
             {
-                OleDbConnection OleDBconnection = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
                 OleDBconnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 OleDBconnection.Open();

@@ -16,7 +16,7 @@ namespace ObroTia
         /// Turns a transport request into a new incident at the requesting medical centre, assigns
         /// the units in em with status 3 and stores the request with the new incident ID.
         /// OleDBmutex is held for the whole method. et.MCid must name an entry in versorgungSAN;
-        /// otherwise MC.name throws and no incident is created.
+        /// otherwise MC.name throws, D0042 is reported and nothing is booked or stored.
         /// </summary>
         public void saveTransport(Transport et, List<int> em)
         {
@@ -26,6 +26,7 @@ namespace ObroTia
             // transport is the same whole-second value, e.g. 14:03:27.845 becomes 14:03:27.
             datetime = new DateTime(datetime.Year, datetime.Month, datetime.Day, datetime.Hour, datetime.Minute, datetime.Second);
 
+            OleDbConnection connection = new OleDbConnection();
             try
             {
                 MedicalCenter MC = DATAobjects.versorgungSAN.Find(x => x.id == et.MCid);
@@ -47,7 +48,6 @@ namespace ObroTia
                 newEinsatz.postleitzahl = "";
                 newEinsatz.ort = "";
 
-                OleDbConnection connection = new OleDbConnection();
                 OleDbCommand command = new OleDbCommand();
                 connection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 connection.Open();
@@ -89,7 +89,11 @@ namespace ObroTia
             }
             catch
             {
-                OleDBconnection.Close();
+                // Without its incident there is nothing to book the units to
+                connection.Close();
+                ERROR("Der neue Einsatz konnte nicht angelegt werden", "D0042");
+                OleDBmutex.ReleaseMutex();
+                return;
             }
 
             #endregion
@@ -117,7 +121,7 @@ namespace ObroTia
                 OleDBmutex.WaitOne();
                 try
                 {
-                    OleDbConnection connection = new OleDbConnection();
+                    connection = new OleDbConnection();
                     OleDbCommand command = new OleDbCommand();
                     connection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                     connection.Open();
@@ -179,7 +183,8 @@ namespace ObroTia
                 }
                 catch
                 {
-                    OleDBconnection.Close();
+                    connection.Close();
+                    ERROR("Das Einsatzmittel [EMid: " + em[i] + "] konnte nicht zum Einsatz [Eid: " + et.Eid + "] hinzugefügt werden", "D0043");
                 }
                 OleDBmutex.ReleaseMutex();
             }
@@ -189,7 +194,7 @@ namespace ObroTia
 
             try
             {
-                OleDbConnection connection = new OleDbConnection();
+                connection = new OleDbConnection();
                 OleDbCommand command = new OleDbCommand();
                 connection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 connection.Open();
@@ -221,7 +226,7 @@ namespace ObroTia
             catch
             {
                 ERROR("Die Transportanforderung konnte nicht gespeichert werden", "D0023");
-                OleDBconnection.Close();
+                connection.Close();
             }
             #endregion
             OleDBmutex.ReleaseMutex();
@@ -234,9 +239,9 @@ namespace ObroTia
         {
             OleDBmutex.WaitOne();
 
+            OleDbConnection connection = new OleDbConnection();
             try
             {
-                OleDbConnection connection = new OleDbConnection();
                 OleDbCommand command = new OleDbCommand();
                 connection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 connection.Open();
@@ -268,7 +273,7 @@ namespace ObroTia
             catch
             {
                 ERROR("Die Transportanforderung konnte nicht gespeichert werden", "D0023");
-                OleDBconnection.Close();
+                connection.Close();
             }
             OleDBmutex.ReleaseMutex();
         }
@@ -322,9 +327,9 @@ namespace ObroTia
             #region       //Transportanforderung speichern
 
             OleDBmutex.WaitOne();
+            OleDbConnection connection = new OleDbConnection();
             try
             {
-                OleDbConnection connection = new OleDbConnection();
                 OleDbCommand command = new OleDbCommand();
                 connection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 connection.Open();
@@ -352,7 +357,7 @@ namespace ObroTia
             catch
             {
                 ERROR("Die Transportanforderung konnte nicht gespeichert werden", "D0023");
-                OleDBconnection.Close();
+                connection.Close();
             }
             #endregion
             OleDBmutex.ReleaseMutex();
@@ -362,9 +367,9 @@ namespace ObroTia
         public void saveExtTransport(Transport et)
         {
             OleDBmutex.WaitOne();
+            OleDbConnection connection = new OleDbConnection();
             try
             {
-                OleDbConnection connection = new OleDbConnection();
                 OleDbCommand command = new OleDbCommand();
                 connection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 connection.Open();
@@ -405,18 +410,19 @@ namespace ObroTia
             catch
             {
                 ERROR("Die Transportanforderung konnte nicht gespeichert werden", "D0023");
-                OleDBconnection.Close();
+                connection.Close();
             }
             OleDBmutex.ReleaseMutex();
         }
         /// <summary>
         /// Marks every patient in P as active at the medical centre EMzo.ZOid, inserting the row
-        /// the first time and reactivating it otherwise. The result is true on every path, so it
-        /// does not report whether the writes succeeded. An empty P writes nothing.
+        /// the first time and reactivating it otherwise. The result is false when a write or the
+        /// centre's lookup failed. An empty P writes nothing.
         /// </summary>
         public bool PatübergabeEMC(TeamZielort EMzo, List<Patient> P)
         {
             OleDBmutex.WaitOne();
+            OleDbConnection connection = new OleDbConnection();
             try
             {
                 for (int i = 0; i < P.Count; i++)
@@ -426,7 +432,7 @@ namespace ObroTia
                     // to the list and the second takes the update branch.
                     if (DATAobjects.versorgungSAN.Find(x => x.id == EMzo.ZOid).patient.FindIndex(x => x.Pid == P[i].id) == -1)
                     {
-                        OleDbConnection connection = new OleDbConnection();
+                        connection = new OleDbConnection();
                         OleDbCommand command = new OleDbCommand();
                         connection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                         connection.Open();
@@ -449,7 +455,7 @@ namespace ObroTia
                     }
                     else
                     {
-                        OleDbConnection connection = new OleDbConnection();
+                        connection = new OleDbConnection();
                         OleDbCommand command = new OleDbCommand();
                         connection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                         connection.Open();
@@ -470,7 +476,9 @@ namespace ObroTia
             }
             catch
             {
-                OleDBconnection.Close();
+                connection.Close();
+                OleDBmutex.ReleaseMutex();
+                return false;
             }
             OleDBmutex.ReleaseMutex();
 
@@ -483,9 +491,9 @@ namespace ObroTia
         public void PatZuEM(int Pid, int Eid, int EMid)
         {
             OleDBmutex.WaitOne();
+            OleDbConnection connection = new OleDbConnection();
             try
             {
-                OleDbConnection connection = new OleDbConnection();
                 OleDbCommand command = new OleDbCommand();
                 connection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 connection.Open();
@@ -510,7 +518,7 @@ namespace ObroTia
             }
             catch
             {
-                OleDBconnection.Close();
+                connection.Close();
             }
             OleDBmutex.ReleaseMutex();
         }
@@ -522,9 +530,9 @@ namespace ObroTia
         {
             int id = -1;
             OleDBmutex.WaitOne();
+            OleDbConnection connection = new OleDbConnection();
             try
             {
-                OleDbConnection connection = new OleDbConnection();
                 OleDbCommand command = new OleDbCommand();
                 connection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 connection.Open();
@@ -565,7 +573,7 @@ namespace ObroTia
             catch
             {
                 ERROR("Eine neue Transportanforderung konnte nicht angelegt werden", "D0022");
-                OleDBconnection.Close();
+                connection.Close();
             }
             OleDBmutex.ReleaseMutex();
 
@@ -579,9 +587,9 @@ namespace ObroTia
         public void chgEinsatzPos(int id, double xPos, double yPos)
         {
             OleDBmutex.WaitOne();
+            OleDbConnection connection = new OleDbConnection();
             try
             {
-                OleDbConnection connection = new OleDbConnection();
                 OleDbCommand command = new OleDbCommand();
                 connection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 connection.Open();
@@ -604,7 +612,7 @@ namespace ObroTia
             catch
             {
                 ERROR("Die Geoinformation zum Einsatz " + id.ToString() + " konnte nicht gespeichert werden", "D0007");
-                OleDBconnection.Close();
+                connection.Close();
             }
             OleDBmutex.ReleaseMutex();
         }

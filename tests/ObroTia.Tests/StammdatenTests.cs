@@ -65,6 +65,8 @@ namespace ObroTia.Tests
                 Assert.Equal(new[] { "2", "Rotkreuz 83-1", "True", "RTW", "E1", "E2", "4711", "6201", "M9", "4", "KP", "0", "0", "3", "True", "" }, neu.Skip(3));
                 Einsatzmittel em = DATAobjects.einsatzmittelSAN.Single(x => x.id == int.Parse(neu[2]));
                 Assert.Equal(-1, em.aktEinsatz);
+                // the first status entry in memory is the one written to the table
+                Assert.Equal(Anlegen.Zeilen(server, "SELECT Eid, Status FROM EinsatzmittelStatus WHERE EMid=" + em.id).Single(), new object[] { em.statuslist.Single().Eid, em.statuslist.Single().Status });
 
                 anna.Sende("65°" + neu[2] + "°Rotkreuz 83-2°False°KTW°F1°F2°4712°6202°M8°1°");
                 string[] geaendert = Anlegen.Liste(anna, "102").Single(r => r[2] == neu[2]);
