@@ -30,11 +30,11 @@ namespace ObroTia
             // thread that waited on it, so ReleaseMutex must run on that same thread, on every
             // path out.
             this.OleDBmutex.WaitOne();
+            OleDbConnection OleDBcon = new OleDbConnection();
             try
             {
 
                 // open database           
-                OleDbConnection OleDBcon = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
 
                 // This uses the Access database engine through the ACE OLE DB 12.0 provider, with
@@ -72,7 +72,7 @@ namespace ObroTia
             catch
             {
                 ERROR("Die Bermerkung im Einsatztagebuch (Eintrag Nr. " + e.id.ToString() + ") konnte nicht gespeichert werden", "D0003");
-                OleDBconnection.Close();
+                OleDBcon.Close();
             }
             this.OleDBmutex.ReleaseMutex();
         }
@@ -85,11 +85,11 @@ namespace ObroTia
         public int newManETBeintrag(Einsatztagebuch e)
         {
             this.OleDBmutex.WaitOne();
+            OleDbConnection OleDBcon = new OleDbConnection();
             try
             {
 
                 // open database           
-                OleDbConnection OleDBcon = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
 
                 OleDBcon.ConnectionString =
@@ -130,7 +130,7 @@ namespace ObroTia
             catch
             {
                 ERROR("Der Einsatztagebucheintrag konnte nicht gespeichert werden", "D0004");
-                OleDBconnection.Close();
+                OleDBcon.Close();
             }
             this.OleDBmutex.ReleaseMutex();
             // On failure the caller gets back whatever id e carried on entry. On success it gets
@@ -143,11 +143,11 @@ namespace ObroTia
         public int newGISmarker(GISmarker m)
         {
             this.OleDBmutex.WaitOne();
+            OleDbConnection OleDBcon = new OleDbConnection();
             try
             {
 
                 // open database           
-                OleDbConnection OleDBcon = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
 
                 OleDBcon.ConnectionString =
@@ -185,8 +185,9 @@ namespace ObroTia
             }
             catch
             {
-                // Failures here show no message, and the method returns the id m had on entry.
-                OleDBconnection.Close();
+                OleDBcon.Close();
+                m.id = -1;
+                ERROR("Der GIS Marker konnte nicht gespeichert werden", "D0046");
             }
             this.OleDBmutex.ReleaseMutex();
             return m.id;
@@ -216,10 +217,10 @@ namespace ObroTia
             DATAobjects.einsatzmittelSAN.Find(x => x.id == EMid).zielort.Add(EMZO);
 
             this.OleDBmutex.WaitOne();
+            OleDbConnection OleDBcon = new OleDbConnection();
             try
             {
                 // open database           
-                OleDbConnection OleDBcon = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
 
                 OleDBcon.ConnectionString =
@@ -268,7 +269,8 @@ namespace ObroTia
             }
             catch
             {
-                OleDBconnection.Close();
+                OleDBcon.Close();
+                ERROR("Der Zielort des Einsatzmittels [EMid: " + EMid + "] im Einsatz [Eid: " + Eid + "] konnte nicht gespeichert werden", "D0047");
             }
             this.OleDBmutex.ReleaseMutex();
         }
@@ -280,11 +282,11 @@ namespace ObroTia
         public bool entlassenMC(int MCid, int Pid)
         {
             this.OleDBmutex.WaitOne();
+            OleDbConnection OleDBcon = new OleDbConnection();
             try
             {
 
                 // open database           
-                OleDbConnection OleDBcon = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
 
                 OleDBcon.ConnectionString =
@@ -316,11 +318,12 @@ namespace ObroTia
             }
             catch
             {
-                OleDBconnection.Close();
+                // The update or the local lookup failed
+                OleDBcon.Close();
+                this.OleDBmutex.ReleaseMutex();
+                return false;
             }
             this.OleDBmutex.ReleaseMutex();
-            // This returns true on every path, including when the update or the local lookup
-            // failed.
             return true;
         }
 
@@ -331,16 +334,17 @@ namespace ObroTia
         public bool bekPatientMC(int MCid, int Pid)
         {
             this.OleDBmutex.WaitOne();
+            OleDbConnection OleDBcon = new OleDbConnection();
             try
             {
                 // A patient already listed at this centre is only reactivated, so each (MCid, Pid)
                 // pair keeps a single row. The left-hand test runs first. An unknown MCid makes
-                // its Find return null and throws there; the catch swallows it and nothing is
-                // written.
+                // its Find return null and throws there; nothing is written and false is
+                // returned.
                 if (DATAobjects.versorgungSAN.Find(x => x.id == MCid).patient.FindIndex(x => x.Pid == Pid) == -1 || DATAobjects.versorgungSAN.FindIndex(x => x.id == MCid) == -1)
                 {
                     // open database           
-                    OleDbConnection OleDBcon = new OleDbConnection();
+                    OleDBcon = new OleDbConnection();
                     OleDbCommand OleDBcommand = new OleDbCommand();
 
                     OleDBcon.ConnectionString =
@@ -378,7 +382,7 @@ namespace ObroTia
                 else
                 {
                     // open database           
-                    OleDbConnection OleDBcon = new OleDbConnection();
+                    OleDBcon = new OleDbConnection();
                     OleDbCommand OleDBcommand = new OleDbCommand();
 
                     OleDBcon.ConnectionString =
@@ -409,10 +413,11 @@ namespace ObroTia
             }
             catch
             {
-                OleDBconnection.Close();
+                OleDBcon.Close();
+                this.OleDBmutex.ReleaseMutex();
+                return false;
             }
             this.OleDBmutex.ReleaseMutex();
-            // This returns true on every path, including failures inside the try.
             return true;
         }
     
@@ -428,11 +433,11 @@ namespace ObroTia
             // released. The catch returns early, so k is always assigned when the final return
             // runs.
             int k;
+            OleDbConnection OleDBcon = new OleDbConnection();
             try
             {
 
                 // open database           
-                OleDbConnection OleDBcon = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
 
                 OleDBcon.ConnectionString =
@@ -489,7 +494,7 @@ namespace ObroTia
             }
             catch
             {
-                OleDBconnection.Close();
+                OleDBcon.Close();
                 this.OleDBmutex.ReleaseMutex();
                 return false;
             }
@@ -527,13 +532,13 @@ namespace ObroTia
                 }
 
             // Memory is already updated at this point. If the database work below fails, memory
-            // and table disagree.
+            // and table disagree, and D0048 is reported.
             this.OleDBmutex.WaitOne();
+            OleDbConnection OleDBcon = new OleDbConnection();
             try
             {
 
                 // open database           
-                OleDbConnection OleDBcon = new OleDbConnection();
                 OleDbCommand OleDBcommand = new OleDbCommand();
 
                 OleDBcon.ConnectionString =
@@ -579,7 +584,8 @@ namespace ObroTia
             }
             catch
             {
-                OleDBconnection.Close();
+                OleDBcon.Close();
+                ERROR("Die Einsatzmittel des Patienten [Pid: " + Pid + "] im Einsatz [Eid: " + Eid + "] konnten nicht gespeichert werden", "D0048");
             }
             this.OleDBmutex.ReleaseMutex();
         }
@@ -616,46 +622,54 @@ namespace ObroTia
             this.OleDBmutex.WaitOne();
             // open database           
             OleDbConnection OleDBcon = new OleDbConnection();
-            OleDbCommand OleDBcommand = new OleDbCommand();
+            try
+            {
+                OleDbCommand OleDBcommand = new OleDbCommand();
 
-            OleDBcon.ConnectionString =
-                "Provider=Microsoft.ACE.OLEDB.12.0;" +
-                "Data Source=" + OleDBadressEinsatz + ";" +
-                "Persist Security Info=False;";
+                OleDBcon.ConnectionString =
+                    "Provider=Microsoft.ACE.OLEDB.12.0;" +
+                    "Data Source=" + OleDBadressEinsatz + ";" +
+                    "Persist Security Info=False;";
 
-            OleDBcon.Open();
+                OleDBcon.Open();
 
-            // update
-            OleDBcommand = new OleDbCommand();
-            OleDBcommand.Connection = OleDBcon;
+                // update
+                OleDBcommand = new OleDbCommand();
+                OleDBcommand.Connection = OleDBcon;
 
-            OleDBcommand.CommandText =
-                "UPDATE Patienten SET [Name]=@Name, Vorname=@Vorname, Geburtsdatum=@Geburtsdatum, Geschlecht=@Geschlecht, Straße=@Straße, Postleitzahl=@Postleitzahl, " +
-                "Ort=@Ort, Telefon=@Telefon, Einstufung=@Einstufung, Schlüssel=@Schlüssel, Info=@Info " +
-                "WHERE ID=@ID";
+                OleDBcommand.CommandText =
+                    "UPDATE Patienten SET [Name]=@Name, Vorname=@Vorname, Geburtsdatum=@Geburtsdatum, Geschlecht=@Geschlecht, Straße=@Straße, Postleitzahl=@Postleitzahl, " +
+                    "Ort=@Ort, Telefon=@Telefon, Einstufung=@Einstufung, Schlüssel=@Schlüssel, Info=@Info " +
+                    "WHERE ID=@ID";
 
-            // These are added in the same order as the SET list, with @ID last for the WHERE
-            // clause, because OLE DB matches parameters by position and ignores their names.
-            OleDBcommand.Parameters.Add("@Name", OleDbType.VarChar).Value = patient.name;
-            OleDBcommand.Parameters.Add("@Vorname", OleDbType.VarChar).Value = patient.vorname;
-            OleDBcommand.Parameters.Add("@Geburtsdatum", OleDbType.DBTimeStamp).Value = patient.geburtsdatum;
-            OleDBcommand.Parameters.Add("@Geschlecht", OleDbType.VarChar).Value = patient.geschlecht;
+                // These are added in the same order as the SET list, with @ID last for the WHERE
+                // clause, because OLE DB matches parameters by position and ignores their names.
+                OleDBcommand.Parameters.Add("@Name", OleDbType.VarChar).Value = patient.name;
+                OleDBcommand.Parameters.Add("@Vorname", OleDbType.VarChar).Value = patient.vorname;
+                OleDBcommand.Parameters.Add("@Geburtsdatum", OleDbType.DBTimeStamp).Value = patient.geburtsdatum;
+                OleDBcommand.Parameters.Add("@Geschlecht", OleDbType.VarChar).Value = patient.geschlecht;
 
-            OleDBcommand.Parameters.Add("@Straße", OleDbType.VarChar).Value = patient.straße;
-            OleDBcommand.Parameters.Add("@Postleitzahl", OleDbType.VarChar).Value = patient.postleitzahl;
-            OleDBcommand.Parameters.Add("@Ort", OleDbType.VarChar).Value = patient.ort;
-            OleDBcommand.Parameters.Add("@Telefon", OleDbType.VarChar).Value = patient.telefon;
+                OleDBcommand.Parameters.Add("@Straße", OleDbType.VarChar).Value = patient.straße;
+                OleDBcommand.Parameters.Add("@Postleitzahl", OleDbType.VarChar).Value = patient.postleitzahl;
+                OleDBcommand.Parameters.Add("@Ort", OleDbType.VarChar).Value = patient.ort;
+                OleDBcommand.Parameters.Add("@Telefon", OleDbType.VarChar).Value = patient.telefon;
 
-            OleDBcommand.Parameters.Add("@Einstufung", OleDbType.Integer).Value = patient.einstufung;
-            OleDBcommand.Parameters.Add("@Schlüssel", OleDbType.Integer).Value = patient.schlüssel;
+                OleDBcommand.Parameters.Add("@Einstufung", OleDbType.Integer).Value = patient.einstufung;
+                OleDBcommand.Parameters.Add("@Schlüssel", OleDbType.Integer).Value = patient.schlüssel;
 
-            OleDBcommand.Parameters.Add("@Info", OleDbType.VarChar).Value = patient.info;
+                OleDBcommand.Parameters.Add("@Info", OleDbType.VarChar).Value = patient.info;
 
-            OleDBcommand.Parameters.Add("@ID", OleDbType.Integer).Value = patient.id;
+                OleDBcommand.Parameters.Add("@ID", OleDbType.Integer).Value = patient.id;
 
-            OleDBcommand.ExecuteNonQuery();
+                OleDBcommand.ExecuteNonQuery();
 
-            OleDBcon.Close();
+                OleDBcon.Close();
+            }
+            catch
+            {
+                OleDBcon.Close();
+                ERROR("Der Patient [Pid: " + patient.id + "] konnte nicht gespeichert werden", "D0045");
+            }
 
             this.OleDBmutex.ReleaseMutex();
         }
@@ -669,10 +683,10 @@ namespace ObroTia
             if (typ == 0) // für Einsatzstelle => auf der Unfallstelle angetroffene und in eine Versogungsstelle gebrachte Patienten => Pid & EMid
             {
                 this.OleDBmutex.WaitOne();
+                OleDbConnection OleDBcon = new OleDbConnection();
                 try
                 {
                     // open database           
-                    OleDbConnection OleDBcon = new OleDbConnection();
                     OleDbCommand OleDBcommand = new OleDbCommand();
 
                     OleDBcon.ConnectionString =
@@ -756,7 +770,7 @@ namespace ObroTia
                 }
                 catch
                 {
-                    OleDBconnection.Close();
+                    OleDBcon.Close();
                     this.OleDBmutex.ReleaseMutex();
                     // -1 signals failure to the caller in both branches.
                     return -1;
@@ -768,10 +782,10 @@ namespace ObroTia
                 // This branch links the patient to the centre only. No EinsatzPatienten or
                 // PatientenEinsatzmittel rows are written, so patient.einsatzmittel is not stored.
                 this.OleDBmutex.WaitOne();
+                OleDbConnection OleDBcon = new OleDbConnection();
                 try
                 {
                     // open database           
-                    OleDbConnection OleDBcon = new OleDbConnection();
                     OleDbCommand OleDBcommand = new OleDbCommand();
 
                     OleDBcon.ConnectionString =
@@ -842,7 +856,7 @@ namespace ObroTia
                 }
                 catch
                 {
-                    OleDBconnection.Close();
+                    OleDBcon.Close();
                     this.OleDBmutex.ReleaseMutex();
                     return -1;
                 }

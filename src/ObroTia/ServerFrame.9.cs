@@ -34,9 +34,9 @@ namespace ObroTia
                 // Serialises access to the Access file. The mutex is released after the catch, so
                 // it is freed even when a write throws.
                 OleDBmutex.WaitOne();
+                OleDbConnection aConnection = new OleDbConnection();
                 try
                 {
-                    OleDbConnection aConnection = new OleDbConnection();
                     OleDbCommand aCommand = new OleDbCommand();
                     aConnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                     aConnection.Open();
@@ -66,7 +66,8 @@ namespace ObroTia
                 }
                 catch
                 {
-                    OleDBconnection.Close();
+                    aConnection.Close();
+                    ERROR("Der Status " + Status + " des Einsatzmittels [EMid: " + EMid + "] konnte nicht gespeichert werden", "D0044");
                 }
                 OleDBmutex.ReleaseMutex();
             }
@@ -78,9 +79,9 @@ namespace ObroTia
                 DATAobjects.einsatzmittelSAN.Find(x => x.id == EMid).status = Status;
 
                 OleDBmutex.WaitOne();
+                OleDbConnection aConnection = new OleDbConnection();
                 try
                 {
-                    OleDbConnection aConnection = new OleDbConnection();
                     OleDbCommand aCommand = new OleDbCommand();
                     aConnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                     aConnection.Open();
@@ -96,7 +97,8 @@ namespace ObroTia
                 }
                 catch
                 {
-                    OleDBconnection.Close();
+                    aConnection.Close();
+                    ERROR("Der Status " + Status + " des Einsatzmittels [EMid: " + EMid + "] konnte nicht gespeichert werden", "D0044");
                 }
                 OleDBmutex.ReleaseMutex();
             }
@@ -116,9 +118,9 @@ namespace ObroTia
                 DATAobjects.einsatzmittelSAN.Find(x => x.id == EMid).aktEinsatz = -1;
 
                 OleDBmutex.WaitOne();
+                OleDbConnection aConnection = new OleDbConnection();
                 try
                 {
-                    OleDbConnection aConnection = new OleDbConnection();
                     OleDbCommand aCommand = new OleDbCommand();
                     aConnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                     aConnection.Open();
@@ -143,7 +145,8 @@ namespace ObroTia
                 }
                 catch
                 {
-                    OleDBconnection.Close();
+                    aConnection.Close();
+                    ERROR("Der Status " + Status + " des Einsatzmittels [EMid: " + EMid + "] konnte nicht gespeichert werden", "D0044");
                 }
                 OleDBmutex.ReleaseMutex();
             }
@@ -153,7 +156,8 @@ namespace ObroTia
         /// Assigns unit EMid to incident Eid and sets its status to 3. Returns false and changes
         /// nothing if the unit is already listed for that incident. If the unit still had another
         /// current incident, status 11 is logged against that one before switching. Returns true
-        /// once the in-memory list is changed, whether or not the database writes succeed.
+        /// once the in-memory list is changed, whether or not the database writes succeed; a
+        /// failed write is reported as D0043.
         /// </summary>
         public bool addEMzE(int Eid, int EMid, DateTime Zeit)
         {
@@ -174,9 +178,9 @@ namespace ObroTia
                 DATAobjects.einsatzmittelSAN.Find(x => x.id == EMid).status = 3;
 
                 OleDBmutex.WaitOne();
+                OleDbConnection aConnection = new OleDbConnection();
                 try
                 {
-                    OleDbConnection aConnection = new OleDbConnection();
                     OleDbCommand aCommand = new OleDbCommand();
                     aConnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                     aConnection.Open();
@@ -229,7 +233,8 @@ namespace ObroTia
                 }
                 catch
                 {
-                    OleDBconnection.Close();
+                    aConnection.Close();
+                    ERROR("Das Einsatzmittel [EMid: " + EMid + "] konnte nicht zum Einsatz [Eid: " + Eid + "] hinzugefügt werden", "D0043");
                 }
                 OleDBmutex.ReleaseMutex();
 

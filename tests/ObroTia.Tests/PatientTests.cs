@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
 using ObroTia;
 using Xunit;
 
@@ -57,6 +60,33 @@ namespace ObroTia.Tests
                 Assert.Equal(2, p.einsatzmittel.Count);
                 Assert.Equal(new[] { "Moritz|" + new DateTime(1981, 3, 4) + "|d|Weg 3|54321|Dorf|0303|3|8|Info3" },
                     Anlegen.ZeilenText(server, "SELECT Vorname, Geburtsdatum, Geschlecht, Straße, Postleitzahl, Ort, Telefon, Einstufung, Schlüssel, Info FROM Patienten WHERE ID=" + pid));
+            }
+        }
+
+        [Fact]
+        public void Patient_speichern_ohne_Datenbankdatei_meldet_den_Fehler_und_gibt_die_Datenbank_frei()
+        {
+            server.Bereit();
+            using (Client c = server.Anmelden("anna", "geheim1"))
+            {
+                string s = Anlegen.Kennung();
+                int pid = Anlegen.Patient(c, Anlegen.Einsatz(c, "Bühne " + s), "Muster" + s, "KEM");
+                string pfad = server.Ui(() => server.Feld<TextBox>("tbxDATAplan").Text);
+                int fehler = server.Ui(() => server.Feld<ListView>("lviError").Items.Count);
+                File.Move(pfad, pfad + ".weg");
+                try
+                {
+                    c.Sende("19°" + pid + "°Muster" + s + "°Moritz°1981°3°4°d°Weg 3°54321°Dorf°0303°3°8°Info3°");
+                    c.Warte("101");
+                }
+                finally
+                {
+                    File.Move(pfad + ".weg", pfad);
+                }
+                Assert.Contains("D0045", server.Ui(() => server.Feld<ListView>("lviError").Items.Cast<ListViewItem>().Skip(fehler).Select(i => i.SubItems[2].Text).ToArray()));
+                Mutex datenbank = server.Feld<Mutex>("OleDBmutex");
+                Assert.True(datenbank.WaitOne(5000));
+                datenbank.ReleaseMutex();
             }
         }
 
