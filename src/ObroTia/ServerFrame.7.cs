@@ -121,7 +121,6 @@ namespace ObroTia
                 OleDBmutex.WaitOne();
                 try
                 {
-                    connection = new OleDbConnection();
                     OleDbCommand command = new OleDbCommand();
                     connection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                     connection.Open();
@@ -194,7 +193,6 @@ namespace ObroTia
 
             try
             {
-                connection = new OleDbConnection();
                 OleDbCommand command = new OleDbCommand();
                 connection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                 connection.Open();
@@ -432,7 +430,6 @@ namespace ObroTia
                     // to the list and the second takes the update branch.
                     if (DATAobjects.versorgungSAN.Find(x => x.id == EMzo.ZOid).patient.FindIndex(x => x.Pid == P[i].id) == -1)
                     {
-                        connection = new OleDbConnection();
                         OleDbCommand command = new OleDbCommand();
                         connection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                         connection.Open();
@@ -455,7 +452,6 @@ namespace ObroTia
                     }
                     else
                     {
-                        connection = new OleDbConnection();
                         OleDbCommand command = new OleDbCommand();
                         connection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + OleDBadressEinsatz + ";Persist Security Info=False;";
                         connection.Open();

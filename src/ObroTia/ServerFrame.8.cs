@@ -344,7 +344,6 @@ namespace ObroTia
                 if (DATAobjects.versorgungSAN.Find(x => x.id == MCid).patient.FindIndex(x => x.Pid == Pid) == -1 || DATAobjects.versorgungSAN.FindIndex(x => x.id == MCid) == -1)
                 {
                     // open database           
-                    OleDBcon = new OleDbConnection();
                     OleDbCommand OleDBcommand = new OleDbCommand();
 
                     OleDBcon.ConnectionString =
@@ -382,7 +381,6 @@ namespace ObroTia
                 else
                 {
                     // open database           
-                    OleDBcon = new OleDbConnection();
                     OleDbCommand OleDBcommand = new OleDbCommand();
 
                     OleDBcon.ConnectionString =
